@@ -662,6 +662,7 @@ public class edraFactionScript : MonoBehaviour
 
     public List<int> findAttackPath(int originTile)
     {
+        int i, j, k; // its own counters: flankersHold loops over the class's i around this call
         bool foundPath = false;
         GameObject[] allTiles = GameManager.Terrain.tiles;
 

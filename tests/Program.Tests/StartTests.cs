@@ -1,0 +1,32 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void BootSpawnsTheThreeFactionsAndRuns()
+    {
+        string output = Game.Play(2, "run 300; list PlayerFaction/Units; list PlayerFaction/Buildings; list NeutralFaction/Units; list EnemyFaction/Units; list EnemyFaction/Buildings; list Tiles; show");
+        Assert.Contains("Seed: ", output);
+        Assert.Contains("Total Load time: ", output);
+        Assert.DoesNotContain("Exception", output);
+        Assert.Matches(@"\| Warrior HP \d+/600 \w+ tile (\d+)", output);
+        Assert.Equal(3, Regex.Matches(output, @"\| Worker HP").Count);
+        Assert.Matches(@"\| Port ready HP 800/800", output);
+        Assert.Matches(@"\| Shrine ready", output);
+        Assert.Equal(3, Regex.Matches(output, @"\| Geomancer HP").Count);
+        Assert.True(Regex.Matches(output, @"\| Reaver HP").Count >= 2);
+        Assert.True(Regex.Matches(output, @"\| Wolf HP").Count >= 6);
+        Assert.True(Regex.Matches(output, @"\| Bear HP").Count >= 5);
+        Assert.Equal(30, Regex.Matches(output, @"  Tile \d+ at").Count);
+        Assert.Matches(@"UI/Resources: Expedition Lvl:1 .*Gold:2[1-9]\d", output);
+    }
+
+    [Fact]
+    public void TheSameSeedGivesTheSameMap()
+    {
+        string first = Game.Play(2, "list Tiles");
+        string second = Game.Play(2, "list Tiles");
+        Assert.Equal(Regex.Replace(first, "Total Load time.*", ""), Regex.Replace(second, "Total Load time.*", ""));
+    }
+}
