@@ -1171,7 +1171,7 @@ public class edraFactionScript : MonoBehaviour
                     edraXP += units.GetChild(i).GetComponent<UnitStatusScript>().experienceValue * (units.GetChild(i).GetComponent<UnitStatusScript>().HP / units.GetChild(i).GetComponent<UnitStatusScript>().max_HP);
                 }
             }
-            GameObject playerClone = GameManager.EnemyFaction.transform.Find("Units").gameObject;
+            GameObject playerClone = GameManager.PlayerFaction.transform.Find("Units").gameObject;
 
             float playerXP = 0f;
             for (i = 0; i < playerClone.transform.childCount; i++)

@@ -983,6 +983,11 @@ public class UnitStatusScript : MonoBehaviour
             hitGroundCounter = 0;
             status = "launched";
         }
+        else if(effectName == "Trap"){
+            GetComponent<NavMeshAgent>().enabled = true;
+            status = "none";
+            searchForEnemies();
+        }
     }
     public void hideUnit(){
         transform.Find("overheader").gameObject.SetActive(false);

@@ -133,6 +133,14 @@ public class UIscript : MonoBehaviour {
 				button2.transform.GetChild(0).GetComponent<Text>().text = "Decrease workers\non Building\n(" + playerController.selectedBuilding.GetComponent<workshopScript>().enabledWorkerSlots+")";
 				button2.GetComponent<buttonScript>().displayingObjectName = "";
 				return;
+			}else if(playerController.selectedBuilding.GetComponent<BuildingStatusScript>().buildingType == "Mine"){
+				button1.gameObject.SetActive(true);
+				button1.transform.GetChild(0).GetComponent<Text>().text = "Increase workers\non Building\n(" + playerController.selectedBuilding.GetComponent<mineScript>().enabledWorkerSlots+")";
+				button1.GetComponent<buttonScript>().displayingObjectName = "";
+				button2.gameObject.SetActive(true);
+				button2.transform.GetChild(0).GetComponent<Text>().text = "Decrease workers\non Building\n(" + playerController.selectedBuilding.GetComponent<mineScript>().enabledWorkerSlots+")";
+				button2.GetComponent<buttonScript>().displayingObjectName = "";
+				return;
 			}else if(playerController.selectedBuilding.GetComponent<BuildingStatusScript>().buildingType == "Armory"){
 				button1.gameObject.SetActive(true);
 				button1.transform.GetChild(0).GetComponent<Text>().text = "Buy Guard\n(" + playerFaction.GuardObject.GetComponent<UnitStatusScript>().steelCost + " steel)";

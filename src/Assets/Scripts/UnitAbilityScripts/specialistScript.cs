@@ -71,10 +71,10 @@ public class specialistScript : MonoBehaviour
 	
 	void Start()
 	{
-		if(GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().specialistUpgradeActive1)
+		if(GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().specialistUpgradeActive2)
 		{
 			enableUpgradeTrap();
-		} else if(GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().specialistUpgradeActive2)
+		} else if(GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().specialistUpgradeActive1)
 		{
 			enableUpgradeSkirmisher();
 		}	

@@ -572,6 +572,10 @@ public class PlayerController : MonoBehaviour {
         {
             selectedBuilding.GetComponent<workshopScript>().ButtonPressed(EventSystem.current.currentSelectedGameObject.name);
         }
+        else if (selectedBuilding.GetComponent<BuildingStatusScript>().buildingType == "Mine")
+        {
+            selectedBuilding.GetComponent<mineScript>().ButtonPressed(EventSystem.current.currentSelectedGameObject.name);
+        }
         else if (selectedBuilding.GetComponent<BuildingStatusScript>().buildingType == "Armory")
         {
             selectedBuilding.GetComponent<armoryScript>().ButtonPressed(EventSystem.current.currentSelectedGameObject.name);
