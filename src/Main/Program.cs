@@ -216,13 +216,15 @@ public static class Program
         {
             Transform child = parent.transform.GetChild(i);
             Vector3 p = child.position;
-            string line = "  " + child.name + " at " + Format(p) + " screen " + Screen(p + new Vector3(0, 2, 0));
             UnitStatusScript unit = child.GetComponent<UnitStatusScript>();
             BuildingStatusScript building = child.GetComponent<BuildingStatusScript>();
             TileScript tile = child.GetComponent<TileScript>();
+            // a point on the object that a click there hits: a tile's centre lies on the ground
+            Vector3 target = tile != null ? new Vector3(p.x, tile.height * 600, p.z) : p + new Vector3(0, 2, 0);
+            string line = "  " + child.name + " at " + Format(p) + " screen " + Screen(target);
             if (unit != null)
             {
-                line += " | " + unit.type + " HP " + (int)unit.HP + "/" + unit.max_HP + " " + unit.action + " tile " + unit.currentTile;
+                line += " | " + unit.type + " HP " + (int)unit.HP + "/" + unit.max_HP + " " + unit.action + " tile " + unit.currentTile + (unit.isRallied ? " rallied" : "");
             }
             else if (building != null)
             {

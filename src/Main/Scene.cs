@@ -663,7 +663,7 @@ public static class Scene
 
         for (int i = 1; i <= 7; i++)
         {
-            GameObject button = UIButton(ui, "Button" + i, player, descBox);
+            GameObject button = Inactive(UIButton(ui, "Button" + i, player, descBox));
             Child(button, "Text").AddComponent<Text>();
         }
         GameObject buildingButtons = Child(ui, "buildingButtons");

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 
 // Starts the game as a player does, feeds it commands on standard input and returns what it printed.
 public static class Game
@@ -23,5 +24,23 @@ public static class Game
             throw new TimeoutException("the game did not end: " + commands);
         }
         return output.Result;
+    }
+
+    // the screen position that `list` printed for the first child whose line starts with name
+    public static string ScreenOf(string output, string name)
+    {
+        Match m = Regex.Match(output, "  " + Regex.Escape(name) + @"[^\n]* screen \((\d+) (\d+)\)");
+        if (!m.Success)
+        {
+            throw new InvalidOperationException("not on screen: " + name);
+        }
+        return m.Groups[1].Value + " " + m.Groups[2].Value;
+    }
+
+    // the value of a number that follows label in the last line containing it
+    public static float Last(string output, string pattern)
+    {
+        MatchCollection all = Regex.Matches(output, pattern);
+        return float.Parse(all[all.Count - 1].Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
     }
 }
