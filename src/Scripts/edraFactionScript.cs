@@ -839,6 +839,7 @@ public class edraFactionScript : MonoBehaviour
     void sendArmyAttackTask()
     {
         armyCurrentPath = findAttackPath(armyCurrentTile);
+        if (armyCurrentPath[0] == -2) { armyCurrentPath = new List<int>() { armyCurrentTile }; } // no path to the player: the army holds
         armyTargetTile = armyCurrentPath[armyCurrentPath.Count - 1];
         for (i = 0; i < units.childCount; i++)
         {
@@ -1182,7 +1183,7 @@ public class edraFactionScript : MonoBehaviour
                 }
             }
 
-            float lastStandProgress = edraXP / (edraXP + playerXP);
+            float lastStandProgress = playerXP / (edraXP + playerXP);
 
             GameManager.playerUI.LastStandBar.fillAmount = lastStandProgress;
             if (lastStandProgress <= 0.6f)

@@ -38,7 +38,7 @@ public class armyAreaScript : MonoBehaviour
 
     void Update()
     {
-        if (currentTile != 0)
+        if (currentTile != 0 && hero != null)
         {
 
             //if unit moves to new tile, change currentTile
