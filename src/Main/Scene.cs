@@ -388,6 +388,15 @@ public static class Scene
         knightScript knight = knightUnit.gameObject.AddComponent<knightScript>();
         knight.chargeObj = abilities["Charge"];
         knight.sweepObj = abilities["Sweep"];
+        Transform arm = knightUnit.transform.Find("Body");
+        foreach (string bone in new[] { "KNIGHT", "Horse Armature", "Chest", "Armature.001", "Hips", "shoulder_left", "arm_left", "forearm_left" })
+        {
+            arm = Child(arm, bone).transform;
+        }
+        foreach (string part in new[] { "BannerBone", "Banner", "Pole" })
+        {
+            Inactive(Child(arm, part));
+        }
         Wire(knightUnit, knight.knightBehaviour, knight.endAbility);
         player.KnightObject = knightUnit.gameObject;
 

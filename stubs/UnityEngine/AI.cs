@@ -35,6 +35,7 @@ namespace UnityEngine.AI
         static readonly List<NavMeshAgent> agents = new List<NavMeshAgent>();
         public float speed = 3.5f;
         public int avoidancePriority = 50;
+        const float StoppingDistance = 0.5f;
         Vector3 target;
         bool hasTarget;
 
@@ -69,6 +70,8 @@ namespace UnityEngine.AI
         {
             Vector3 from = transform.position;
             Vector3 flat = new Vector3(target.x - from.x, 0f, target.z - from.z);
+            // within its stopping distance the agent has arrived: it neither moves nor turns
+            if (flat.magnitude < StoppingDistance) { hasTarget = false; return; }
             float step = speed * deltaTime;
             Vector3 next;
             if (flat.magnitude <= step) { next = new Vector3(target.x, from.y, target.z); hasTarget = false; }
