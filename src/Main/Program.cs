@@ -233,6 +233,11 @@ public static class Program
             else if (tile != null)
             {
                 line += " | " + tile.type + " " + tile.spawn + " vision " + VisionOf(tile.tileNum);
+                Transform overlay = child.Find("TileOverheader/buildingsText");
+                if (overlay != null && overlay.gameObject.activeSelf)
+                {
+                    line += " | " + overlay.GetComponent<Text>().text.Replace("\n", " ");
+                }
             }
             Console.WriteLine(line);
         }
