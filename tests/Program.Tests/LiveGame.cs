@@ -1,0 +1,64 @@
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// One game booted inside the test process (the engine stand-in holds one scene), shared by the tests of its collection.
+public class LiveGame
+{
+    public readonly PlayerFactionScript player;
+    public readonly edraFactionScript edra;
+    public readonly PlayerController controller;
+
+    public LiveGame()
+    {
+        UnityEngine.Random.seed = 2;
+        Scene.Build();
+        Run(5);
+        player = GameObject.Find("PlayerFaction").GetComponent<PlayerFactionScript>();
+        edra = GameObject.Find("EnemyFaction").GetComponent<edraFactionScript>();
+        controller = GameObject.Find("PlayerController").GetComponent<PlayerController>();
+    }
+
+    public void Run(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            Engine.Step();
+        }
+    }
+
+    // a ready building of the player's at a spot of the spawn tile
+    public BuildingStatusScript ReadyBuilding(string type, Vector3 spot)
+    {
+        player.PlaceBuilding(type, spot, Quaternion.Euler(0, 0, 0));
+        BuildingStatusScript building = player.buildings.GetChild(player.buildings.childCount - 1).GetComponent<BuildingStatusScript>();
+        building.HP = building.max_HP;
+        Run(2);
+        return building;
+    }
+
+    // a left click on the building, then on a UI button, as a player does them
+    public void Press(GameObject building, string button)
+    {
+        Engine.SetMousePosition(controller.playerCam.WorldToScreenPoint(building.transform.position + new Vector3(0, 2, 0)));
+        EventSystem.current.SetSelectedGameObject(null);
+        Click();
+        EventSystem.current.SetSelectedGameObject(controller.transform.Find("UI/" + button).gameObject);
+        Click();
+    }
+
+    void Click()
+    {
+        Engine.SetMouseButton(0, true);
+        Run(1);
+        Engine.SetMouseButton(0, false);
+        Run(1);
+    }
+
+    public static T Field<T>(object target, string name) =>
+        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+}
+
+[CollectionDefinition("live game")]
+public class LiveGameCollection : ICollectionFixture<LiveGame> { }
