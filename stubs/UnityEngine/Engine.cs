@@ -16,9 +16,7 @@ namespace UnityEngine
         internal static readonly List<Object> destroyQueue = new List<Object>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         internal static int frame;
-        public const float FrameTime = 1f / 30f;
-        // exceptions thrown by the game's callbacks so far (each is printed, and the frame goes on)
-        public static int exceptionCount;
+        internal const float FrameTime = 1f / 30f;
 
         public static void Step()
         {
@@ -56,7 +54,6 @@ namespace UnityEngine
 
         internal static void Report(Exception e)
         {
-            exceptionCount++;
             Console.WriteLine(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
         }
 
@@ -113,8 +110,6 @@ namespace UnityEngine
         public static void SetKey(string key, bool down) => Input.Set(key, down);
         public static void SetMouseButton(int button, bool down) => Input.SetButton(button, down);
         public static void SetMousePosition(Vector3 position) => Input.mousePosition = position;
-        // the game objects at the root of the scene, in creation order
-        public static List<GameObject> Roots() => allObjects.FindAll(g => !g.destroyed && g.transform.parentRef == null);
     }
 
     public static class Time

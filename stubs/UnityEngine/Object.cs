@@ -70,7 +70,7 @@ namespace UnityEngine
         public string tag { get => tagName; set => tagName = value; }
         public int layer { get => layerIndex; set => layerIndex = value; }
         public bool activeSelf => activeSelfFlag;
-        public bool activeInHierarchy
+        internal bool activeInHierarchy
         {
             get
             {
@@ -181,7 +181,7 @@ namespace UnityEngine
     {
         bool enabledFlag = true;
         public bool enabled { get => enabledFlag; set { if (enabledFlag != value) { enabledFlag = value; OnEnabledChanged(); } } }
-        public bool isActiveAndEnabled => enabledFlag && !destroyed && gameObjectRef.activeInHierarchy;
+        internal bool isActiveAndEnabled => enabledFlag && !destroyed && gameObjectRef.activeInHierarchy;
         internal virtual void OnEnabledChanged() { }
         internal override void CopyFrom(Component source, Dictionary<Object, Object> map) => enabledFlag = ((Behaviour)source).enabledFlag;
     }

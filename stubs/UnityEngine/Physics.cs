@@ -7,14 +7,14 @@ namespace UnityEngine
 {
     public struct Ray
     {
-        public Vector3 origin, direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+        internal Vector3 origin, direction;
+        internal Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
     }
 
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
+        internal float distance;
         public Collider collider;
         public Transform transform => collider == null ? null : collider.transform;
     }

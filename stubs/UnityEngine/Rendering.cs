@@ -90,7 +90,7 @@ namespace UnityEngine
         public float time;
         public float emissionRate = 10f;
         public float playbackSpeed = 1f;
-        public bool isPlaying { get; private set; }
+        internal bool isPlaying { get; private set; }
         public int particleCount => particles.Length;
 
         public void Play() => isPlaying = true;
