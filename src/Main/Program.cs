@@ -224,7 +224,8 @@ public static class Program
             string line = "  " + child.name + " at " + Format(p) + " screen " + Screen(target);
             if (unit != null)
             {
-                line += " | " + unit.type + " HP " + (int)unit.HP + "/" + unit.max_HP + " " + unit.action + " tile " + unit.currentTile + (unit.isRallied ? " rallied" : "");
+                line += " | " + unit.type + " HP " + (int)unit.HP + "/" + unit.max_HP + " " + unit.action + " tile " + unit.currentTile + (unit.isRallied ? " rallied" : "")
+                    + (child.Find("Body").gameObject.activeSelf ? "" : " hidden");
             }
             else if (building != null)
             {

@@ -9,10 +9,17 @@ public class CombatTests
     [Fact]
     public void HeroAndWolvesFightAndKillsPayMithril()
     {
-        string output = Game.Play(Seed, "run 5; click 965 737; rclick 1820 405; run 2400; list NeutralFaction/Units; list PlayerFaction/Units; show");
+        string output = Game.Play(Seed, "run 5; list NeutralFaction/Units; list Tiles; click 965 737; rclick 1820 405; run 2400; list NeutralFaction/Units; list PlayerFaction/Units; list Tiles; show");
         Assert.DoesNotContain("Exception", output);
+        // out of sight the wolves are hidden; the hero brings their tile into sight
+        string before = output.Substring(0, output.IndexOf("> click"));
+        Assert.Equal(6, Regex.Matches(before, @"\| Wolf HP 180/180 \w+ tile 15 hidden").Count);
+        Assert.Matches(@"Tile 15 at [^\n]* vision 0", before);
+        string after = output.Substring(output.IndexOf("> click"));
+        Assert.Matches(@"Tile 15 at [^\n]* vision 2", after);
+        Assert.DoesNotMatch(@"tile 15 hidden", after);
         Assert.Matches(@"\| Warrior HP \d+/600 fighting tile 15", output);
-        Assert.InRange(Regex.Matches(output, @"\| Wolf HP \d+/180 \w+ tile 15").Count, 0, 5);
+        Assert.InRange(Regex.Matches(after, @"\| Wolf HP \d+/180 \w+ tile 15").Count, 0, 5);
         Assert.Matches(@"\| Wolf HP \d+/180 fighting tile 15", output);
         Assert.True(Game.Last(output, @"Edra:(\d+)") >= 3);
     }
