@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
@@ -87,11 +88,61 @@ public class RuleTests
     [Fact]
     public void TowerShootsAnEnemyThatComesOntoItsTile()
     {
-        game.ReadyBuilding("Tower", new Vector3(715f, 60f, 560f));
+        BuildingStatusScript tower = game.ReadyBuilding("Tower", new Vector3(715f, 60f, 560f));
         UnitStatusScript bear = GameObject.Find("NeutralFaction/Units").transform.GetChild(1).GetComponent<UnitStatusScript>();
         bear.transform.position = new Vector3(712f, 60f, 556f);
         bear.GetComponent<NavMeshAgent>().enabled = false; // it stays where it was put
-        game.Run(200);
-        Assert.True(bear == null || bear.HP <= bear.max_HP - 50, "the tower did not shoot");
+        UnitStatusScript shot = null;
+        float hpWhenShot = 0;
+        for (int frame = 0; frame < 200 && shot == null; frame++)
+        {
+            game.Run(1);
+            Transform abilities = GameObject.Find("Abilities").transform;
+            for (int i = 0; i < abilities.childCount; i++)
+            {
+                AbilityScript ability = abilities.GetChild(i).GetComponent<AbilityScript>();
+                if (ability.abilityName == "Tower Shot" && ability.caster == tower.gameObject)
+                {
+                    shot = ability.target.GetComponent<UnitStatusScript>();
+                    hpWhenShot = shot.HP;
+                }
+            }
+        }
+        Assert.NotNull(shot);
+        Assert.NotEqual(tower.faction, shot.faction);
+        Assert.Equal(tower.currentTile, shot.currentTile);
+        game.Run(60);
+        Assert.True(shot == null || shot.HP < hpWhenShot);
+    }
+
+    [Fact]
+    public void EveryPlayerClassFightsTheWolvesThroughItsClassBehaviour()
+    {
+        string[] classes = { "Guard", "Knight", "Marksman", "Specialist", "Healer", "Mage" };
+        var fighters = new System.Collections.Generic.List<UnitStatusScript>();
+        foreach (string type in classes)
+        {
+            fighters.Add(game.player.SpawnUnit(type, new Vector3(650f, 60f, 612f)).GetComponent<UnitStatusScript>());
+        }
+        // an ability cast by the unit, under the scene's Abilities or under the unit itself; the Healer heals or keeps its distance
+        var acted = new System.Collections.Generic.HashSet<string>();
+        for (int frame = 0; frame < 900; frame++)
+        {
+            game.Run(1);
+            foreach (UnitStatusScript unit in fighters)
+            {
+                if (unit == null) { continue; }
+                if (unit.type == "Healer" && (unit.action == "healing" || unit.action == "fighting")) { acted.Add(unit.type); }
+                foreach (Transform parent in new[] { GameObject.Find("Abilities").transform, unit.transform })
+                {
+                    for (int i = 0; i < parent.childCount; i++)
+                    {
+                        AbilityScript ability = parent.GetChild(i).GetComponent<AbilityScript>();
+                        if (ability != null && ability.caster == unit.gameObject) { acted.Add(unit.type); }
+                    }
+                }
+            }
+        }
+        Assert.Equal(classes, classes.Where(acted.Contains));
     }
 }
