@@ -145,4 +145,17 @@ public class RuleTests
         }
         Assert.Equal(classes, classes.Where(acted.Contains));
     }
+
+    [Fact]
+    public void KeyKSendsTheFightersButNotTheHeroToTileOne()
+    {
+        UnitStatusScript guard = game.player.SpawnUnit("Guard", new Vector3(712f, 60f, 585f)).GetComponent<UnitStatusScript>();
+        game.Run(2);
+        Engine.SetKey("k", true);
+        game.Run(1);
+        Engine.SetKey("k", false);
+        game.Run(1);
+        Assert.Equal(1, guard.targetTile);
+        Assert.NotEqual(1, game.controller.Hero.GetComponent<UnitStatusScript>().targetTile);
+    }
 }
