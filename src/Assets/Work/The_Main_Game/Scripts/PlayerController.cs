@@ -814,7 +814,7 @@ public class PlayerController : MonoBehaviour {
 
                                     for (i = 0; i < hitColliders.Length; i++)
                                     {
-                                        if (hitColliders[i].GetComponent<borderBoxScript>().type == "RockWall")
+                                        if (hitColliders[i].GetComponent<borderBoxScript>().type == "RockWall" && (tileHit == hitColliders[i].GetComponent<borderBoxScript>().tile1 || tileHit == hitColliders[i].GetComponent<borderBoxScript>().tile2))
                                         {
                                             GameObject newMinePosition = new GameObject();
 
