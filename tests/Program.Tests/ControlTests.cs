@@ -43,9 +43,10 @@ public class ControlTests
     [Fact]
     public void RightClickOnTheSeaChangesNothing()
     {
-        string listed = Game.Play(Seed, "run 5; list PlayerFaction/Units");
+        string listed = Game.Play(Seed, "run 5; list PlayerFaction/Units; list Tiles");
         string hero = Game.ScreenOf(listed, "Warrior");
-        string output = Game.Play(Seed, "run 5; click " + hero + "; rclick 960 1070; run 300; list PlayerFaction/Units");
+        string sea = Game.ScreenOf(listed, "Water Tile");
+        string output = Game.Play(Seed, "run 5; click " + hero + "; rclick " + sea + "; run 300; list PlayerFaction/Units");
         Assert.DoesNotContain("Exception", output);
         Assert.Matches(@"\| Warrior HP \d+/600 \w+ tile 25", output);
     }
