@@ -161,7 +161,7 @@ public static class Scene
         tile.layer = Layer("Tile");
         tile.AddComponent<TileScript>();
         CapsuleCollider capsule = tile.AddComponent<CapsuleCollider>();
-        capsule.radius = 7.5f;
+        capsule.radius = 25f;
         capsule.height = 1200f;
         capsule.isTrigger = true;
         GameObject overheader = Child(tile, "TileOverheader");

@@ -5,27 +5,28 @@ using Xunit;
 public class BuildingTests
 {
     const int Seed = 2;
-    // the hero goes to tile 13 so that a second tile is in sight; a Workshop goes up on the spawn tile
-    const string Expedition = "run 5; click 965 737; rclick 1614 987; run 295; button Workshop Button; click 760 580";
+    // the spawn tile, 28, holds the Port: a Workshop goes up at its centre, and the hero brings tile 15 into sight for a second building
+    static readonly string Expedition = "run 5; click " + Game.At("Warrior") + "; rclick " + Game.At("Tile 15 ") + "; run 295; button Workshop Button; click " + Game.At("Tile 28 ");
 
     [Fact]
     public void PlacedWorkshopIsBuiltByTheWorkersAndMakesSteel()
     {
-        string output = Game.Play(Seed, "run 300; show; button Workshop Button; show; list Tiles; click 760 580; show; run 10; list PlayerFaction/Buildings; run 600; list PlayerFaction/Buildings; list PlayerFaction/Units; show");
+        string output = Game.Play(Seed, "run 300; show; button Workshop Button; show; list Tiles; click " + Game.At("Tile 28 ") + "; show; run 10; list PlayerFaction/Buildings; run 600; list PlayerFaction/Buildings; list PlayerFaction/Units; show");
         Assert.Contains("UI/Warnings: highlighting building: Workshop", output);
-        Assert.Matches(@"Tile 25 at [^\n]* \| buildings 1 / 2", output);
-        Assert.Matches(@"Workshop\(Clone\)[^\n]*\| Workshop construction HP \d+/600 tile 25", output);
+        Assert.Matches(@"Tile 28 at [^\n]* \| buildings 1 / 2", output);
+        Assert.Matches(@"Workshop\(Clone\)[^\n]*\| Workshop construction HP \d+/600 tile 28", output);
         MatchCollection gold = Regex.Matches(output, @"Gold:(\d+)");
         Assert.InRange(int.Parse(gold[0].Groups[1].Value) - int.Parse(gold[2].Groups[1].Value), 98, 100);
-        Assert.Matches(@"\| Workshop ready HP 600/600 tile 25", output);
-        Assert.Equal(3, Regex.Matches(output, @"\| Worker HP 100/100 work tile 25").Count);
+        Assert.Matches(@"\| Workshop ready HP 600/600 tile 28", output);
+        Assert.Equal(3, Regex.Matches(output, @"\| Worker HP 100/100 work tile 28").Count);
         Assert.True(Game.Last(output, @"Steel:(\d+)") > 5);
     }
 
     [Fact]
     public void BadPlacementsPlaceNothing()
     {
-        string output = Game.Play(Seed, "run 300; button Castle Button; show; button Workshop Button; click 712 845; click 1614 987; click 1820 405; rclick 760 580; click 760 580; run 5; list PlayerFaction/Buildings; show");
+        string output = Game.Play(Seed, "run 300; button Castle Button; show; button Workshop Button; click " + Game.At("Port")
+            + "; click " + Game.At("Tile 15 ") + "; click " + Game.At("Water Tile") + "; rclick " + Game.At("Tile 28 ") + "; click " + Game.At("Tile 28 ") + "; run 5; list PlayerFaction/Buildings; show");
         Assert.Contains("UI/Warnings: NOT ENOUGH RESOURCES!", output);
         Assert.Contains("PlayerFaction/Buildings: 1 children", output);
         Assert.Matches(@"Gold:23\d", output.Substring(output.LastIndexOf("> show")));
@@ -42,14 +43,18 @@ public class BuildingTests
         Assert.DoesNotContain("DescriptionBox", output.Substring(output.IndexOf("> unhover")));
     }
 
+    // the Mine goes at tile 15's rock wall on the sea shore (seed 2's map)
+    static readonly string MineRun = Expedition + "; run 1200; button Mine Button; click 238 338; run 1200";
+
     [Fact]
     public void MineMakesMithrilAndItsButtonsSetItsWorkerSlots()
     {
-        string output = Game.Play(Seed, Expedition + "; run 1200; button Mine Button; click 1740 900; run 1200; list PlayerFaction/Buildings; show; click 1680 910; button Button2; show; button Button1; show");
-        Assert.Matches(@"\| Mine ready HP 600/600 tile 13", output);
-        Assert.True(Game.Last(output.Substring(0, output.IndexOf("> click 1680")), @"Edra:(\d+)") > 0);
+        string built = Game.Play(Seed, MineRun + "; list PlayerFaction/Buildings; show");
+        Assert.Matches(@"\| Mine ready HP 600/600 tile 15", built);
+        Assert.True(Game.Last(built, @"Edra:(\d+)") > 0);
+        string output = Game.Play(Seed, MineRun + "; click " + Game.ScreenOf(built, "Mine") + "; button Button2; show; button Button1; show");
         string[] shows = output.Split("> show");
-        Assert.Contains("Decrease workers\non Building\n(2)", shows[2]);
-        Assert.Contains("Increase workers\non Building\n(3)", shows[3]);
+        Assert.Contains("Decrease workers\non Building\n(2)", shows[1]);
+        Assert.Contains("Increase workers\non Building\n(3)", shows[2]);
     }
 }

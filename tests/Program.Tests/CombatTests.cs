@@ -9,24 +9,27 @@ public class CombatTests
     [Fact]
     public void HeroAndWolvesFightAndKillsPayMithril()
     {
-        string output = Game.Play(Seed, "run 5; list NeutralFaction/Units; list Tiles; click 965 737; rclick 1820 405; run 2400; list NeutralFaction/Units; list PlayerFaction/Units; list Tiles; show");
+        // wolves hold tile 29, two tiles away through tile 21: the camera pans up to bring it on screen
+        string wolfTile = Game.ScreenOf(Game.Play(Seed, "run 5; hold w; run 15; release w; list Tiles"), "Tile 29 ");
+        string output = Game.Play(Seed, "run 5; list NeutralFaction/Units; list Tiles; click " + Game.At("Warrior") + "; hold w; run 15; release w; rclick " + wolfTile
+            + "; run 2400; list NeutralFaction/Units; list PlayerFaction/Units; list Tiles; show");
         Assert.DoesNotContain("Exception", output);
         // out of sight the wolves are hidden; the hero brings their tile into sight
         string before = output.Substring(0, output.IndexOf("> click"));
-        Assert.Equal(6, Regex.Matches(before, @"\| Wolf HP 180/180 \w+ tile 15 hidden").Count);
-        Assert.Matches(@"Tile 15 at [^\n]* vision 0", before);
+        Assert.Equal(6, Regex.Matches(before, @"\| Wolf HP 180/180 \w+ tile 29 hidden").Count);
+        Assert.Matches(@"Tile 29 at [^\n]* vision 0", before);
         string after = output.Substring(output.IndexOf("> click"));
-        Assert.Matches(@"Tile 15 at [^\n]* vision 2", after);
-        Assert.DoesNotMatch(@"tile 15 hidden", after);
-        Assert.Matches(@"\| Warrior HP \d+/600 fighting tile 15", output);
-        Assert.InRange(Regex.Matches(after, @"\| Wolf HP \d+/180 \w+ tile 15").Count, 0, 5);
-        Assert.Matches(@"\| Wolf HP \d+/180 fighting tile 15", output);
+        Assert.Matches(@"Tile 29 at [^\n]* vision 2", after);
+        Assert.DoesNotMatch(@"tile 29 hidden", after);
+        Assert.Matches(@"\| Warrior HP \d+/600 fighting tile 29", output);
+        Assert.InRange(Regex.Matches(after, @"\| Wolf HP \d+/180 \w+ tile 29").Count, 0, 5);
+        Assert.Matches(@"\| Wolf HP \d+/180 fighting tile 29", output);
         Assert.True(Game.Last(output, @"Edra:(\d+)") >= 3);
     }
 
     public class EdraRun
     {
-        public readonly string output = Game.Play(Seed, "run 600; list EnemyFaction/Units; run 4800; list EnemyFaction/Units; list PlayerFaction/Units");
+        public readonly string output = Game.Play(Seed, "run 600; list EnemyFaction/Units; list PlayerFaction/Units; run 6600; list EnemyFaction/Units; list PlayerFaction/Units");
     }
 
     public class EdraTests : IClassFixture<EdraRun>
@@ -38,12 +41,13 @@ public class CombatTests
         public void EdraSummonsUnitsAndAttacksThePlayer()
         {
             Assert.DoesNotContain("Exception", output);
-            string early = output.Substring(0, output.IndexOf("> run 4800"));
-            string late = output.Substring(output.IndexOf("> run 4800"));
+            string early = output.Substring(0, output.IndexOf("> run 6600"));
+            string late = output.Substring(output.IndexOf("> run 6600"));
+            string playerTile = Regex.Match(early, @"\| Warrior HP \d+/600 \w+ tile (\d+)").Groups[1].Value;
             Assert.Matches(@"\| (Geomancer|Reaver|Graveler|Rubble Hound|Revenant) HP \d+/\d+ \w+ tile", early);
             Assert.True(Regex.Matches(late, @"^  \w[\w ]*\(Clone\)[^\n]*\| (Reaver|Graveler|Rubble Hound|Revenant) HP", RegexOptions.Multiline).Count
                 > Regex.Matches(early, @"^  \w[\w ]*\(Clone\)[^\n]*\| (Reaver|Graveler|Rubble Hound|Revenant) HP", RegexOptions.Multiline).Count);
-            Assert.Matches(@"\| (Reaver|Graveler|Rubble Hound|Revenant) HP \d+/\d+ \w+ tile 25", late);
+            Assert.Matches(@"\| (Reaver|Graveler|Rubble Hound|Revenant) HP \d+/\d+ \w+ tile " + playerTile + @"\b", late);
         }
 
         [Fact]

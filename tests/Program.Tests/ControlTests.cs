@@ -32,31 +32,24 @@ public class ControlTests
     [Fact]
     public void ClickSelectsTheHeroAndRightClickSendsItToAnotherTile()
     {
-        string listed = Game.Play(Seed, "run 5; list PlayerFaction/Units; list Tiles");
-        string hero = Game.ScreenOf(listed, "Warrior");
-        string tile = Game.ScreenOf(listed, "Tile 13 ");
-        string output = Game.Play(Seed, "run 5; click " + hero + "; show; rclick " + tile + "; run 900; list PlayerFaction/Units");
+        // tile 15 shares an open border with the spawn tile, 28
+        string output = Game.Play(Seed, "run 5; click " + Game.At("Warrior") + "; show; rclick " + Game.At("Tile 15 ") + "; run 900; list PlayerFaction/Units");
         Assert.Contains("UI/Button1/Text: Rally", output);
-        Assert.Matches(@"Warrior\(Clone\)[^\n]*\| Warrior HP \d+/600 \w+ tile 13", output);
+        Assert.Matches(@"Warrior\(Clone\)[^\n]*\| Warrior HP \d+/600 \w+ tile 15", output);
     }
 
     [Fact]
     public void RightClickOnTheSeaChangesNothing()
     {
-        string listed = Game.Play(Seed, "run 5; list PlayerFaction/Units; list Tiles");
-        string hero = Game.ScreenOf(listed, "Warrior");
-        string sea = Game.ScreenOf(listed, "Water Tile");
-        string output = Game.Play(Seed, "run 5; click " + hero + "; rclick " + sea + "; run 300; list PlayerFaction/Units");
+        string output = Game.Play(Seed, "run 5; click " + Game.At("Warrior") + "; rclick " + Game.At("Water Tile") + "; run 300; list PlayerFaction/Units");
         Assert.DoesNotContain("Exception", output);
-        Assert.Matches(@"\| Warrior HP \d+/600 \w+ tile 25", output);
+        Assert.Matches(@"\| Warrior HP \d+/600 \w+ tile 28", output);
     }
 
     [Fact]
     public void RallyTogglesOnTheSelectedUnits()
     {
-        string listed = Game.Play(Seed, "run 5; list PlayerFaction/Units");
-        string worker = Game.ScreenOf(listed, "Worker");
-        string output = Game.Play(Seed, "run 5; click " + worker + "; key r; run 3; list PlayerFaction/Units; key r; run 3; list PlayerFaction/Units");
+        string output = Game.Play(Seed, "run 5; click " + Game.At("Worker") + "; key r; run 3; list PlayerFaction/Units; key r; run 3; list PlayerFaction/Units");
         string[] lists = output.Split("> list");
         Assert.Single(Regex.Matches(lists[1], "rallied"));
         Assert.DoesNotContain("rallied", lists[2]);

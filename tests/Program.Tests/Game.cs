@@ -26,6 +26,11 @@ public static class Game
         return output.Result;
     }
 
+    // seed 2 at frame 5, before anything moves: the screen points of the units, the Port and the tiles
+    static readonly Lazy<string> opening = new Lazy<string>(() => Play(2, "run 5; list PlayerFaction/Units; list PlayerFaction/Buildings; list Tiles"));
+
+    public static string At(string name) => ScreenOf(opening.Value, name);
+
     // the screen position that `list` printed for the first child whose line starts with name
     public static string ScreenOf(string output, string name)
     {

@@ -28,6 +28,13 @@ public class LiveGame
         }
     }
 
+    // a point on the ground of the spawn tile, dx, dz from its centre (the Port and the sea lie west and north)
+    public Vector3 OnSpawnTile(float dx, float dz)
+    {
+        TileScript tile = player.GameManager.PlayerSpawnTile.GetComponent<TileScript>();
+        return tile.transform.position + new Vector3(dx, tile.height * 600, dz);
+    }
+
     // a ready building of the player's at a spot of the spawn tile
     public BuildingStatusScript ReadyBuilding(string type, Vector3 spot)
     {

@@ -14,7 +14,7 @@ public class RuleTests
     [Fact]
     public void BlacksmithUpgradeCostsMithrilAndActivatesAfterItsForging()
     {
-        BuildingStatusScript blacksmith = game.ReadyBuilding("Blacksmith", new Vector3(725.2f, 59.3f, 594.8f));
+        BuildingStatusScript blacksmith = game.ReadyBuilding("Blacksmith", game.OnSpawnTile(20f, 5f));
         Assert.Equal("ready", blacksmith.status);
         int cost = game.player.upgradeEdraCost;
         game.player.mithril = cost + 10;
@@ -33,12 +33,12 @@ public class RuleTests
     [Fact]
     public void SkirmisherUpgradeGoesToNewSpecialists()
     {
-        BuildingStatusScript camp = game.ReadyBuilding("Rangers Camp", new Vector3(700f, 60f, 570f));
+        BuildingStatusScript camp = game.ReadyBuilding("Rangers Camp", game.OnSpawnTile(15f, -15f));
         game.player.mithril = game.player.upgradeEdraCost;
         game.Press(camp.gameObject, "Button3");
         game.Run(240);
         Assert.True(game.player.specialistUpgradeActive1);
-        GameObject specialist = game.player.SpawnUnit("Specialist", new Vector3(705f, 60f, 580f));
+        GameObject specialist = game.player.SpawnUnit("Specialist", game.OnSpawnTile(10f, -8f));
         game.Run(2);
         Assert.True(LiveGame.Field<bool>(specialist.GetComponent<specialistScript>(), "skirmisherUpgrade"));
         Assert.False(LiveGame.Field<bool>(specialist.GetComponent<specialistScript>(), "trapUpgrade"));
@@ -88,9 +88,9 @@ public class RuleTests
     [Fact]
     public void TowerShootsAnEnemyThatComesOntoItsTile()
     {
-        BuildingStatusScript tower = game.ReadyBuilding("Tower", new Vector3(715f, 60f, 560f));
+        BuildingStatusScript tower = game.ReadyBuilding("Tower", game.OnSpawnTile(-10f, -15f));
         UnitStatusScript bear = GameObject.Find("NeutralFaction/Units").transform.GetChild(1).GetComponent<UnitStatusScript>();
-        bear.transform.position = new Vector3(712f, 60f, 556f);
+        bear.transform.position = tower.transform.position + new Vector3(-3f, 0f, -4f);
         bear.GetComponent<NavMeshAgent>().enabled = false; // it stays where it was put
         UnitStatusScript shot = null;
         float hpWhenShot = 0;
@@ -119,12 +119,15 @@ public class RuleTests
     public void EveryPlayerClassFightsTheWolvesThroughItsClassBehaviour()
     {
         string[] classes = { "Guard", "Knight", "Marksman", "Specialist", "Healer", "Mage" };
+        Transform neutrals = GameObject.Find("NeutralFaction/Units").transform;
+        Transform wolf = Enumerable.Range(0, neutrals.childCount).Select(neutrals.GetChild).First(unit => unit.GetComponent<UnitStatusScript>().type == "Wolf");
         var fighters = new System.Collections.Generic.List<UnitStatusScript>();
         foreach (string type in classes)
         {
-            fighters.Add(game.player.SpawnUnit(type, new Vector3(650f, 60f, 612f)).GetComponent<UnitStatusScript>());
+            fighters.Add(game.player.SpawnUnit(type, wolf.position + new Vector3(4f, 0f, 4f)).GetComponent<UnitStatusScript>());
         }
-        // an ability cast by the unit, under the scene's Abilities or under the unit itself; the Healer heals or keeps its distance
+        // an ability cast by the unit, under the scene's Abilities or under the unit itself; the Healer heals or keeps its distance;
+        // the Mage's Levitate makes no ability object, it is a cast of 20 s
         var acted = new System.Collections.Generic.HashSet<string>();
         for (int frame = 0; frame < 900; frame++)
         {
@@ -133,6 +136,7 @@ public class RuleTests
             {
                 if (unit == null) { continue; }
                 if (unit.type == "Healer" && (unit.action == "healing" || unit.action == "fighting")) { acted.Add(unit.type); }
+                if (unit.type == "Mage" && unit.castingAbility) { acted.Add(unit.type); }
                 foreach (Transform parent in new[] { GameObject.Find("Abilities").transform, unit.transform })
                 {
                     for (int i = 0; i < parent.childCount; i++)
@@ -149,7 +153,7 @@ public class RuleTests
     [Fact]
     public void KeyKSendsTheFightersButNotTheHeroToTileOne()
     {
-        UnitStatusScript guard = game.player.SpawnUnit("Guard", new Vector3(712f, 60f, 585f)).GetComponent<UnitStatusScript>();
+        UnitStatusScript guard = game.player.SpawnUnit("Guard", game.OnSpawnTile(5f, -5f)).GetComponent<UnitStatusScript>();
         game.Run(2);
         Engine.SetKey("k", true);
         game.Run(1);

@@ -3,10 +3,11 @@ using Xunit;
 
 public class StartTests
 {
+    // seed 1 gave a map that the generator never finished while the Tile prefab's collider was too small
     [Fact]
     public void BootSpawnsTheThreeFactionsAndRuns()
     {
-        string output = Game.Play(2, "run 300; list PlayerFaction/Units; list PlayerFaction/Buildings; list NeutralFaction/Units; list EnemyFaction/Units; list EnemyFaction/Buildings; list Tiles; show");
+        string output = Game.Play(1, "run 300; list PlayerFaction/Units; list PlayerFaction/Buildings; list NeutralFaction/Units; list EnemyFaction/Units; list EnemyFaction/Buildings; list Tiles; show");
         Assert.Contains("Seed: ", output);
         Assert.Contains("Total Load time: ", output);
         Assert.DoesNotContain("Exception", output);

@@ -9,7 +9,7 @@ public class TrainingTests
     [Fact]
     public void PortBuysAWorkerThatTheBoatLands()
     {
-        string output = Game.Play(Seed, "run 300; click 712 845; show; button Button1; show; run 1200; list PlayerFaction/Units");
+        string output = Game.Play(Seed, "run 300; click " + Game.At("Port") + "; show; button Button1; show; run 1200; list PlayerFaction/Units");
         string[] shows = output.Split("> show");
         Assert.Contains("Buy Worker\n(50g) (0)", shows[1]);
         Assert.Contains("Buy Worker\n(50g) (1)", shows[2]);
@@ -20,20 +20,30 @@ public class TrainingTests
     }
 
     [Fact]
+    public void StartingPortLandsThreeWorkersAfterAMinute()
+    {
+        string output = Game.Play(Seed, "run 1500; list PlayerFaction/Units; run 900; list PlayerFaction/Units");
+        string[] lists = output.Split("> list");
+        Assert.Equal(3, Regex.Matches(lists[1], @"\| Worker HP").Count);
+        Assert.Equal(6, Regex.Matches(lists[2], @"\| Worker HP").Count);
+    }
+
+    [Fact]
     public void ArmoryTurnsAWorkerIntoAGuardAndTheWorkshopTurnsItBack()
     {
-        string output = Game.Play(Seed, "run 5; click 965 737; rclick 1614 987; run 295; button Workshop Button; click 760 580; run 600; "
-            + "button Armory Button; click 1500 880; run 900; click 1510 896; button Button2; button Button1; run 600; list PlayerFaction/Units; show; "
-            + "drag 1490 950 1550 1000; rclick 756 593; run 900; list PlayerFaction/Units; show");
-        string trained = output.Substring(0, output.IndexOf("> drag"));
-        string reverted = output.Substring(output.IndexOf("> drag"));
+        // the Workshop fills the spawn tile, 28, beside the Port; the Armory goes up on tile 15, which the hero brings into sight
+        string training = "run 5; click " + Game.At("Warrior") + "; rclick " + Game.At("Tile 15 ") + "; run 295; button Workshop Button; click " + Game.At("Tile 28 ")
+            + "; run 600; button Armory Button; click " + Game.At("Tile 15 ") + "; run 900; click " + Game.At("Tile 15 ") + "; button Button2; button Button1; run 600";
+        string trained = Game.Play(Seed, training + "; list PlayerFaction/Units; list PlayerFaction/Buildings; show");
+        int[] guard = System.Array.ConvertAll(Game.ScreenOf(trained, "Guard").Split(' '), int.Parse);
+        string box = (guard[0] - 15) + " " + (guard[1] - 15) + " " + (guard[0] + 15) + " " + (guard[1] + 15);
+        string reverted = Game.Play(Seed, training + "; drag " + box + "; rclick " + Game.ScreenOf(trained, "Workshop") + "; run 900; list PlayerFaction/Units; show");
         // the Warrior needs a Blacksmith: only the Guard is trained
         Assert.Single(Regex.Matches(trained, @"\| Guard HP 200/200"));
         Assert.DoesNotMatch(@"\| Warrior HP \d+/300", trained);
-        Assert.Equal(2, Regex.Matches(trained, @"\| Worker HP").Count);
         Assert.Contains("Armory Units:1/3", trained);
         Assert.DoesNotContain("| Guard HP", reverted);
-        Assert.Equal(3, Regex.Matches(reverted, @"\| Worker HP").Count);
+        Assert.Equal(Regex.Matches(trained, @"\| Worker HP").Count + 1, Regex.Matches(reverted, @"\| Worker HP").Count);
         Assert.Contains("Armory Units:0/3", reverted);
     }
 

@@ -127,6 +127,7 @@ public class PlayerFactionScript : MonoBehaviour
         spawnPort.GetComponent<BuildingStatusScript>().HP = spawnPort.GetComponent<BuildingStatusScript>().max_HP;
         spawnPort.GetComponent<BuildingStatusScript>().status = "ready";
         spawnPort.GetComponent<BuildingStatusScript>().currentTile = spawnPortTile.GetComponent<TileScript>().tileNum;
+        spawnPort.GetComponent<PortScript>().startingPort();
 
         unitsOnTileCount[spawnPort.GetComponent<BuildingStatusScript>().currentTile - 1] += 1;
         GameManager.buildingsInTile[spawnPort.GetComponent<BuildingStatusScript>().currentTile - 1].Add
