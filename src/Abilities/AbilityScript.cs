@@ -71,7 +71,7 @@ public class AbilityScript : MonoBehaviour
             transform.LookAt(target.transform);
             transform.position = caster.transform.position + new Vector3(0,1.5f,0);;
             dist = Vector3.Distance(transform.position, targetArea);
-            transform.rotation = Quaternion.Euler(transform.rotation.x-5 - dist, transform.rotation.eulerAngles.y, 0);
+            transform.rotation = Quaternion.Euler(transform.rotation.eulerAngles.x-5 - dist, transform.rotation.eulerAngles.y, 0);
         }
         else if (abilityName == "Leap"){
             transform.parent = caster.transform;
@@ -216,7 +216,7 @@ public class AbilityScript : MonoBehaviour
         else if (abilityName == "Bomb"){
             if (phase == 1){
                 transform.Translate(Vector3.forward * Time.deltaTime *(5+dist));
-                transform.position = new Vector3(transform.position.x, transform.position.y - duration, transform.position.z);
+                transform.position = new Vector3(transform.position.x, transform.position.y - duration * Time.deltaTime * 30, transform.position.z); //the fall it had frame by frame at 30 frames a second
                 Collider[] hitCollider = Physics.OverlapSphere(transform.position, transform.localScale.x , LayerMask.GetMask("Terrain"));
                 if (hitCollider.Length != 0){
                     phase = 2;
@@ -596,7 +596,7 @@ public class AbilityScript : MonoBehaviour
                             targets.Add(unitsInTile[i]);
                         }
                     }
-                    if (targets.Count > 1){
+                    if (targets.Count > 0){
                         targets[0].applyEffect("Trap", 15);
                         caster.GetComponent<specialistScript>().trapEnergy -= 50;
                         if (caster.GetComponent<specialistScript>().trapEnergy == 0){

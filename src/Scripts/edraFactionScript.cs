@@ -114,7 +114,8 @@ public class edraFactionScript : MonoBehaviour
         BuildOrderObject.Add(babyUnit); babyUnit.GetComponent<UnitStatusScript>().hideUnit(); babyUnit.GetComponent<UnitStatusScript>().CPUrole = "army";
         babyUnit = SpawnUnit("Reaver", edraSpawnTile.transform.position + new Vector3(4, 300, 14), BuildOrderRole[4]);
         BuildOrderObject.Add(babyUnit); babyUnit.GetComponent<UnitStatusScript>().hideUnit(); babyUnit.GetComponent<UnitStatusScript>().CPUrole = "army";
-        babyUnit = SpawnUnit("Graveler", edraSpawnTile.transform.position + new Vector3(8, 300, 13), BuildOrderRole[5]);
+        BuildOrderObject.Add(null); //the third Reaver is summoned later
+        babyUnit = SpawnUnit("Graveler", edraSpawnTile.transform.position + new Vector3(8, 300, 13), BuildOrderRole[6]);
         BuildOrderObject.Add(babyUnit); babyUnit.GetComponent<UnitStatusScript>().hideUnit();babyUnit.GetComponent<UnitStatusScript>().CPUrole = "army";
 
         for (i = 0; i < units.childCount; i++)
@@ -402,7 +403,7 @@ public class edraFactionScript : MonoBehaviour
             {
                 if (GameManager.hasEnemyTargetsAt(this.gameObject, possiblePath[j]))
                 {
-                    createArmyTask("clear tile", nextToBuildTile);
+                    createArmyTask("clear tile", possiblePath[j]);
                 }
             }
         }
@@ -628,7 +629,7 @@ public class edraFactionScript : MonoBehaviour
         protectedTerritory = new List<int>();
         for (j = 0; j < buildings.childCount; j++)
         {
-            if (!protectedTerritory.Contains(buildings.GetChild(j).GetComponent<BuildingStatusScript>().currentTile))
+            if (buildings.GetChild(j).gameObject != deletedBuilding && !protectedTerritory.Contains(buildings.GetChild(j).GetComponent<BuildingStatusScript>().currentTile))
             {
                 protectedTerritory.Add(buildings.GetChild(j).GetComponent<BuildingStatusScript>().currentTile);
             }
@@ -1229,8 +1230,10 @@ public class edraFactionScript : MonoBehaviour
                 if (BuildOrder[nextToBuild] != "Shrine/Obelisk")
                 {
                     bool unitReady = false;
-                    while (!unitReady)
+                    int tries = 0;
+                    while (!unitReady && tries < 100)
                     {
+                        tries++;
                         whichGeo = geomancers[UnityEngine.Random.Range(0, geomancers.Count)];
                         int angle = UnityEngine.Random.Range(-180, 180);
                         x = Mathf.RoundToInt(whichGeo.transform.position.z + Mathf.Cos(angle * Mathf.Deg2Rad) * 6);
@@ -1246,6 +1249,10 @@ public class edraFactionScript : MonoBehaviour
                                 unitReady = true;
                             }
                         }
+                    }
+                    if (!unitReady) //no free spot beside the geomancers: the power is kept for the next try
+                    {
+                        power += nextToBuildCost;
                     }
                 }
                 else

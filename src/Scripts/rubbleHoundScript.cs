@@ -71,6 +71,7 @@ public class rubbleHoundScript : MonoBehaviour
         {
             GetComponent<UnitStatusScript>().castingAbility = true;
             castingAbilityName = "Pin";
+            pinCooldownTimer = pinCooldown;
             pinDpsCounter = 0;
             pinDpsTimer = 0;
             phase = 1;

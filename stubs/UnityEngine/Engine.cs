@@ -22,6 +22,7 @@ namespace UnityEngine
         {
             frame++;
             Time.deltaTime = FrameTime * Time.timeScale;
+            Time.unscaledDeltaTime = FrameTime;
             Time.fixedTime += Time.deltaTime;
             MonoBehaviour[] snapshot = behaviours.ToArray();
             foreach (MonoBehaviour b in snapshot)
@@ -116,6 +117,7 @@ namespace UnityEngine
     {
         static readonly Stopwatch clock = Stopwatch.StartNew();
         public static float deltaTime { get; internal set; }
+        public static float unscaledDeltaTime { get; internal set; }
         public static float fixedTime { get; internal set; }
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
         public static float timeScale { get; set; } = 1f;

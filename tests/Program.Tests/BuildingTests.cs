@@ -11,7 +11,7 @@ public class BuildingTests
     [Fact]
     public void PlacedWorkshopIsBuiltByTheWorkersAndMakesSteel()
     {
-        string output = Game.Play(Seed, "run 300; show; button Workshop Button; show; list Tiles; click " + Game.At("Tile 28 ") + "; show; run 10; list PlayerFaction/Buildings; run 600; list PlayerFaction/Buildings; list PlayerFaction/Units; show");
+        string output = Game.Play(Seed, "run 300; show; button Workshop Button; show; list Tiles; click " + Game.At("Tile 28 ") + "; show; run 10; list PlayerFaction/Buildings; run 600; list PlayerFaction/Buildings; list PlayerFaction/Units; show; run 300; show");
         Assert.Contains("UI/Warnings: highlighting building: Workshop", output);
         Assert.Matches(@"Tile 28 at [^\n]* \| buildings 1 / 2", output);
         Assert.Matches(@"Workshop\(Clone\)[^\n]*\| Workshop construction HP \d+/600 tile 28", output);
@@ -20,6 +20,14 @@ public class BuildingTests
         Assert.Matches(@"\| Workshop ready HP 600/600 tile 28", output);
         Assert.Equal(3, Regex.Matches(output, @"\| Worker HP 100/100 work tile 28").Count);
         Assert.True(Game.Last(output, @"Steel:(\d+)") > 5);
+        // the HUD's rates are what 10 s of play bring in
+        string[] shows = output.Split("> show");
+        foreach (string resource in new[] { "Gold", "Steel" })
+        {
+            float rate = Game.Last(shows[4], resource + @":\d+\(\+?(-?[\d.]+)\)");
+            float gain = Game.Last(shows[5], resource + @":(\d+)") - Game.Last(shows[4], resource + @":(\d+)");
+            Assert.InRange(gain, rate * 10 - 1.5f, rate * 10 + 1.5f);
+        }
     }
 
     [Fact]

@@ -1,5 +1,7 @@
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using Xunit;
 
@@ -33,6 +35,32 @@ public class LiveGame
     {
         TileScript tile = player.GameManager.PlayerSpawnTile.GetComponent<TileScript>();
         return tile.transform.position + new Vector3(dx, tile.height * 600, dz);
+    }
+
+    // a land tile, not the spawn tile, with no unit and no building on it
+    public int QuietTile()
+    {
+        GameManagerScript manager = player.GameManager;
+        return Enumerable.Range(2, manager.Terrain.numberOfTiles - 1).First(tile => manager.unitsInTile[tile - 1].Count == 0
+            && manager.buildingsInTile[tile - 1].Count == 0 && manager.Terrain.tiles[tile - 1] != manager.PlayerSpawnTile);
+    }
+
+    // a point on the ground of the tile, dx, dz from its centre
+    public Vector3 OnTile(int tile, float dx, float dz)
+    {
+        TileScript ground = player.GameManager.Terrain.tiles[tile - 1].GetComponent<TileScript>();
+        return ground.transform.position + new Vector3(dx, ground.height * 600, dz);
+    }
+
+    // a neutral unit of that type at full health, put at the spot and held there
+    public UnitStatusScript Hold(string type, Vector3 spot)
+    {
+        Transform neutrals = GameObject.Find("NeutralFaction/Units").transform;
+        UnitStatusScript unit = Enumerable.Range(0, neutrals.childCount).Select(i => neutrals.GetChild(i).GetComponent<UnitStatusScript>())
+            .Last(neutral => neutral.type == type && neutral.HP == neutral.max_HP && neutral.GetComponent<NavMeshAgent>().enabled);
+        unit.GetComponent<NavMeshAgent>().enabled = false;
+        unit.transform.position = spot;
+        return unit;
     }
 
     // a ready building of the player's at a spot of the spawn tile

@@ -31,6 +31,18 @@ public class RuleTests
     }
 
     [Fact]
+    public void TheLastArcaneOrbToFallTakesItsArmoryAddonsAway()
+    {
+        BuildingStatusScript armory = game.ReadyBuilding("Armory", game.OnSpawnTile(-5f, 5f));
+        BuildingStatusScript orb = game.ReadyBuilding("Arcane Orb", game.OnSpawnTile(0f, -20f));
+        Assert.True(game.player.arcaneOrbExists);
+        Assert.True(armory.transform.Find("Arcane Orb Addons").gameObject.activeSelf);
+        orb.TakeDamage(orb.HP + 1);
+        Assert.False(game.player.arcaneOrbExists);
+        Assert.False(armory.transform.Find("Arcane Orb Addons").gameObject.activeSelf);
+    }
+
+    [Fact]
     public void SkirmisherUpgradeGoesToNewSpecialists()
     {
         BuildingStatusScript camp = game.ReadyBuilding("Rangers Camp", game.OnSpawnTile(15f, -15f));

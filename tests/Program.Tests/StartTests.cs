@@ -23,6 +23,19 @@ public class StartTests
         Assert.Matches(@"UI/Resources: Expedition Lvl:1 .*Gold:2[1-9]\d", output);
     }
 
+    // seed 43 walls the centre tile off from every beach, and seed 55 leaves a beach that the player's spawn cannot reach
+    [Theory]
+    [InlineData(43)]
+    [InlineData(55)]
+    public void MapsWithUnreachableBeachesStart(int seed)
+    {
+        string output = Game.Play(seed, "run 300; list PlayerFaction/Units; list EnemyFaction/Units");
+        Assert.Contains("Total Load time: ", output);
+        Assert.DoesNotContain("Exception", output);
+        Assert.Matches(@"\| Warrior HP \d+/600 \w+ tile (\d+)", output);
+        Assert.Matches(@"\| Geomancer HP", output);
+    }
+
     [Fact]
     public void TheSameSeedGivesTheSameMap()
     {

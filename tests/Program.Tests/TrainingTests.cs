@@ -34,14 +34,17 @@ public class TrainingTests
         // the Workshop fills the spawn tile, 28, beside the Port; the Armory goes up on tile 15, which the hero brings into sight
         string training = "run 5; click " + Game.At("Warrior") + "; rclick " + Game.At("Tile 15 ") + "; run 295; button Workshop Button; click " + Game.At("Tile 28 ")
             + "; run 600; button Armory Button; click " + Game.At("Tile 15 ") + "; run 900; click " + Game.At("Tile 15 ") + "; button Button2; button Button1; run 600";
-        string trained = Game.Play(Seed, training + "; list PlayerFaction/Units; list PlayerFaction/Buildings; show");
+        string trained = Game.Play(Seed, training + "; list PlayerFaction/Units; list PlayerFaction/Buildings; show; hover Button6; show");
         int[] guard = System.Array.ConvertAll(Game.ScreenOf(trained, "Guard").Split(' '), int.Parse);
-        string box = (guard[0] - 15) + " " + (guard[1] - 15) + " " + (guard[0] + 15) + " " + (guard[1] + 15);
+        string box = (guard[0] - 40) + " " + (guard[1] - 40) + " " + (guard[0] + 40) + " " + (guard[1] + 40);
         string reverted = Game.Play(Seed, training + "; drag " + box + "; rclick " + Game.ScreenOf(trained, "Workshop") + "; run 900; list PlayerFaction/Units; show");
         // the Warrior needs a Blacksmith: only the Guard is trained
         Assert.Single(Regex.Matches(trained, @"\| Guard HP 200/200"));
         Assert.DoesNotMatch(@"\| Warrior HP \d+/300", trained);
         Assert.Contains("Armory Units:1/3", trained);
+        // the Healer's button describes the Healer at its own cost
+        string healerCost = Regex.Match(trained, @"Buy Healer\n\((\d+) steel\)").Groups[1].Value;
+        Assert.Contains("DescriptionBox(Clone)/Cost: " + healerCost + "s", trained);
         Assert.DoesNotContain("| Guard HP", reverted);
         Assert.Equal(Regex.Matches(trained, @"\| Worker HP").Count + 1, Regex.Matches(reverted, @"\| Worker HP").Count);
         Assert.Contains("Armory Units:0/3", reverted);

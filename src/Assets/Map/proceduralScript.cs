@@ -577,7 +577,7 @@ public class proceduralScript : MonoBehaviour
         preThreshold.Add(1);
         oldRincStartingPoint = 0;
         oldRincEndingPoint = 1;
-        while (found == 0)
+        while (found == 0 && oldRincStartingPoint < oldRincEndingPoint)
         {
             for (j = oldRincStartingPoint; j < oldRincEndingPoint; j++)
             {
@@ -628,7 +628,7 @@ public class proceduralScript : MonoBehaviour
                 preThreshold.Add(i + 1);
                 oldRincStartingPoint = 0;
                 oldRincEndingPoint = 1;
-                while (found == 0 || balance == 0)
+                while ((found == 0 || balance == 0) && oldRincStartingPoint < oldRincEndingPoint)
                 {
                     for (j = oldRincStartingPoint; j < oldRincEndingPoint; j++)
                     {
@@ -792,12 +792,12 @@ public class proceduralScript : MonoBehaviour
             if (tiles[dumbvariable].GetComponent<TileScript>().type == "Beach")
             {
                 mainPath = new List<int>();
-                usedTileNumbers = new List<int>(farthestTile+1);
+                usedTileNumbers = new List<int> { farthestTile+1 };
                 tileList = new List<List<int>>();
                 tileListSub = new List<int>();
                 tileListSub.Add(farthestTile+1);
                 tileList.Add(tileListSub);
-                while (true)
+                while (tileList.Count > 0)
                 {
                     tileListNew = new List<List<int>>();
                     for (i = 0; i < tileList.Count; i++)

@@ -148,7 +148,7 @@ public class GameManagerScript : MonoBehaviour
 		bool foundPath = false;
 		List<GameObject> tiles = new List<GameObject>(Terrain.tiles);
 		tileList = new List<int>();
-		List<int> connectedTiles = new List<int>(originTile);
+		List<int> connectedTiles = new List<int> { originTile };
 
 		List<List<int>> possiblities = new List<List<int>>();
 		List<int> originTileAsList = new List<int>();
@@ -238,7 +238,7 @@ public class GameManagerScript : MonoBehaviour
 				int additionY = Mathf.RoundToInt(Mathf.Sin(i * 18 * Mathf.Deg2Rad) * 15);
 				unitPointNavmesh = new Vector3(Terrain.tilecentersy[originTile-1] + additionY, Terrain.tiles[originTile-1].GetComponent<TileScript>().height * 600 + 10, Terrain.tilecentersx[originTile-1] + additionX);
 				Physics.Raycast(unitPointNavmesh, Vector3.down, out hit, 100, LayerMask.GetMask("Terrain", "Building"));
-				if (hit.collider.tag == "Terrain")
+				if (hit.collider != null && hit.collider.tag == "Terrain")
 				{
 					unitPointNavmesh = hit.point;
 					break;
@@ -251,7 +251,7 @@ public class GameManagerScript : MonoBehaviour
 				int additionY2 = Mathf.RoundToInt(Mathf.Sin(i * 18 * Mathf.Deg2Rad) * 15);
 				targetPointNavmesh = new Vector3(Terrain.tilecentersy[destinationTile-1] + additionY2, Terrain.tiles[destinationTile-1].GetComponent<TileScript>().height * 600 + 10, Terrain.tilecentersx[destinationTile-1] + additionX2);
 				Physics.Raycast(targetPointNavmesh, Vector3.down, out hit, 100, LayerMask.GetMask("Terrain", "Building"));
-				if (hit.collider.tag == "Terrain")
+				if (hit.collider != null && hit.collider.tag == "Terrain")
 				{
 					targetPointNavmesh = hit.point;
 					break;

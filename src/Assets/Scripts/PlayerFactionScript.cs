@@ -671,11 +671,11 @@ public class PlayerFactionScript : MonoBehaviour
 
     public float goldPerSecond()
     {
-        return goldIncome * 5;
+        return goldIncome * 0.5f;
     } 
     public float steelPerSecond()
     {
-        return steelIncome * 5;
+        return steelIncome * 0.5f;
     }
 
     public GameObject SpawnUnit(string type, Vector3 spawnPos)

@@ -109,6 +109,7 @@ public class UnitStatusScript : MonoBehaviour
     		statusEffectsDuration[i] -= Time.deltaTime;
     		if(statusEffectsDuration[i] <= 0){
     			removeEffect(statusEffects[i]);
+    			i--;
     		}
     	}
 
@@ -248,7 +249,7 @@ public class UnitStatusScript : MonoBehaviour
                     else if (action == "moveToRevert")
                     {
                         GetComponent<NavMeshAgent>().speed = GetComponent<UnitStatusScript>().movementSpeed;
-                        GetComponent<NavMeshAgent>().SetDestination(GetComponent<UnitStatusScript>().target.transform.position);
+                        if (GetComponent<UnitStatusScript>().target != null) { GetComponent<NavMeshAgent>().SetDestination(GetComponent<UnitStatusScript>().target.transform.position); }
                         hitColliders = Physics.OverlapSphere(transform.position, 5f, LayerMask.GetMask("Building"));
                         for (i = 0; i < hitColliders.Length; i++)
                         {
@@ -682,7 +683,7 @@ public class UnitStatusScript : MonoBehaviour
 
 	                onInterruptEvents.Invoke();
 
-	                if(type == "Warrior" || type == "Guard") { faction.GetComponent<PlayerFactionScript>().currentArmoryUnits -= 1; }
+	                if(!isHero && (type == "Warrior" || type == "Guard" || type == "Knight" || type == "Marksman" || type == "Specialist" || type == "Healer" || type == "Mage")) { faction.GetComponent<PlayerFactionScript>().currentArmoryUnits -= 1; }
 	                if (origin.tag == "Unit" && origin.GetComponent<UnitStatusScript>().faction.name == "PlayerFaction"){
 		                origin.GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().mithril += experienceValue / 20f;
 		                origin.GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().expeditionXP += experienceValue / 3f;
@@ -691,7 +692,7 @@ public class UnitStatusScript : MonoBehaviour
 		                origin.GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().mithril += experienceValue / 20f;
 		                origin.GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().expeditionXP += experienceValue / 3f;
 		            }
-		            else if(faction.name == "NeutralFaction" && origin.GetComponent<UnitStatusScript>().faction.name == "EnemyFaction"){
+		            else if(faction.name == "NeutralFaction" && origin.tag == "Unit" && origin.GetComponent<UnitStatusScript>().faction.name == "EnemyFaction"){
 		            	origin.GetComponent<UnitStatusScript>().faction.GetComponent<edraFactionScript>().power += experienceValue;
 		            }
 

@@ -244,7 +244,7 @@ public class gravelerScript : MonoBehaviour
                 }
 
                 animationTimer -= Time.deltaTime;
-                if (GetComponent<UnitStatusScript>().target == null && animationTimer > 0.5f)
+                if (GetComponent<UnitStatusScript>().target == null && (animationTimer > 0.5f || !rockThrowWasInstantiated))
                 {
                     endAbility();
                 }

@@ -225,6 +225,7 @@ public class healerScript : MonoBehaviour
             for (i = 0; i < targetArcaneOrb.Count; i++)
             {
                 pathToTargetArcaneOrb.Add(transform.parent.parent.GetComponent<PlayerFactionScript>().findPath(GetComponent<UnitStatusScript>().currentTile, targetArcaneOrb[i].GetComponent<BuildingStatusScript>().currentTile, transform.position));
+                if (pathToTargetArcaneOrb[i].Count == 1 && pathToTargetArcaneOrb[i][0] == -1) { pathToTargetArcaneOrb.RemoveAt(i); targetArcaneOrb.RemoveAt(i); i--; } //no path to that orb
             }
 
             float minDistance = 999;
@@ -252,7 +253,7 @@ public class healerScript : MonoBehaviour
                 }
             }
 
-            RefillManaOrder(targetArcaneOrb[minIndex]);
+            if (minIndex != -1) { RefillManaOrder(targetArcaneOrb[minIndex]); }
         }
     }
 

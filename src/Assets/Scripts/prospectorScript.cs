@@ -67,7 +67,7 @@ public class prospectorScript : MonoBehaviour
                                     {
                                         pathDist += Vector3.Distance(path.corners[j], path.corners[j + 1]);
                                     }
-                                    if (pathDist < minDist)
+                                    if (pathDist < minDist && path.corners.Length > 0)
                                     {
                                         minDist = pathDist;
                                         minDistTarget = currTile + 1;
@@ -75,10 +75,14 @@ public class prospectorScript : MonoBehaviour
                                 }
                             }
                         }
+                        int layerStart = startIndex;
                         startIndex = i;
                         exit = true;
-                        if (minDistTarget == -1) // add i's borders
+                        if (minDistTarget == -1) // add the borders of this layer's tiles
                         {
+                            for (int layerTile = layerStart; layerTile < startIndex; layerTile++)
+                            {
+                            currTile = visited[layerTile] - 1;
                             for (i = 0; i < faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith.Count; i++)
                             {
                                 if (!visited.Contains(faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith[i]) && faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith[i] <= faction.GameManager.Terrain.numberOfTiles && faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().wallExistsList[i] == false)
@@ -86,6 +90,7 @@ public class prospectorScript : MonoBehaviour
                                     visited.Add(faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith[i]);
                                     exit = false;
                                 }
+                            }
                             }
                         }
                     }

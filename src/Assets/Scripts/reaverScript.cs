@@ -178,6 +178,7 @@ public class reaverScript : MonoBehaviour
                     reenergizeCooldownTimer = reenergizeCooldown;
                     // add health
                     GetComponent<UnitStatusScript>().HP += reenergizeHeal;
+                    if (GetComponent<UnitStatusScript>().HP > GetComponent<UnitStatusScript>().max_HP) { GetComponent<UnitStatusScript>().HP = GetComponent<UnitStatusScript>().max_HP; }
                     castingAbilityObj = Instantiate(reenergizeObj, transform.position, transform.rotation);
                     castingAbilityObj.GetComponent<AbilityScript>().caster = gameObject;
                 }

@@ -61,9 +61,9 @@ public class shrineObeliskScript : MonoBehaviour
         }
 
         waveMovementAngle += Time.deltaTime;
-        if (waveMovementAngle > 360)
+        if (waveMovementAngle > 20 * Mathf.PI) //a whole number of periods of both waves below
         {
-            waveMovementAngle -= 360;
+            waveMovementAngle -= 20 * Mathf.PI;
         }
 
         baseBody.transform.localPosition = new Vector3(0.05741046f, baseBodyInitialY + Mathf.Sin(waveMovementAngle), 0.2536156f);

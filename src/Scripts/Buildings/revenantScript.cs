@@ -85,7 +85,7 @@ public class revenantScript : MonoBehaviour
             viableAbilities.Add("Enrage");
         }
 
-        if (isEnraged && isFacingTarget && dist < lashRange && crushingBlowCooldownTimer <= 0)
+        if (isEnraged && isFacingTarget && dist < lashRange && lashCooldownTimer <= 0)
         {
             if (GetComponent<UnitStatusScript>().target.tag == "Building" || GetComponent<UnitStatusScript>().target.GetComponent<UnitStatusScript>().isAttackable)
             {
@@ -141,6 +141,7 @@ public class revenantScript : MonoBehaviour
         {
             GetComponent<UnitStatusScript>().castingAbility = true;
             castingAbilityName = "Lash";
+            lashCooldownTimer = lashCooldown;
             castingAbilityObj = Instantiate(lashObj);
             castingAbilityObj.GetComponent<AbilityScript>().caster = this.gameObject;
             castingAbilityObj.GetComponent<AbilityScript>().damage = lashDamage;

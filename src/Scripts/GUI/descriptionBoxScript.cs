@@ -61,7 +61,7 @@ public class descriptionBoxScript : MonoBehaviour
         }
         else if (objectName == "Healer")
         {
-            CostText.text = playerFaction.ProspectorObject.GetComponent<UnitStatusScript>().steelCost + "s";
+            CostText.text = playerFaction.HealerObject.GetComponent<UnitStatusScript>().steelCost + "s";
             DescriptionText.text = "Heals damaged units.";
         }
         else if (objectName == "Port")

@@ -118,7 +118,7 @@ public class armyAreaScript : MonoBehaviour
             }
         }
         //if the last line is not empty move to next line
-        if (frontUnits.Count > 0)
+        if (units[unitLine].Count > 0)
         {
             unitLine++;
             units.Add(new List<GameObject>());
@@ -132,7 +132,7 @@ public class armyAreaScript : MonoBehaviour
                 units.Add(new List<GameObject>());
             }
         }
-        if (midUnits.Count > 0)
+        if (units[unitLine].Count > 0)
         {
             unitLine++;
             units.Add(new List<GameObject>());
@@ -182,7 +182,7 @@ public class armyAreaScript : MonoBehaviour
 
 
         Physics.Raycast(unitMovmentPos + new Vector3(0, 10, 0), Vector3.down, out hit, 30, LayerMask.GetMask("Terrain"));
-        if (GameObject.Find("Terrain").GetComponent<proceduralScript>().tilemap[(int)hit.point.z, (int)hit.point.x] != currentTile)
+        if (hit.collider == null || GameObject.Find("Terrain").GetComponent<proceduralScript>().tilemap[(int)hit.point.z, (int)hit.point.x] != currentTile)
         {
 
             if (unitCategory(unit) == 1)

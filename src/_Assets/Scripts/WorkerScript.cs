@@ -18,6 +18,7 @@ public class WorkerScript : MonoBehaviour
     //variables for refunding lost resources when stopping convert order during moveing
     float reservedGold;
     float reservedSteel;
+    int reservedArmoryUnits;
     bool hasReservedResources;
 
 
@@ -42,7 +43,7 @@ public class WorkerScript : MonoBehaviour
                 hasReservedResources = false;
                 GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().gold += reservedGold; //refund reserved resources
                 GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().steel += reservedSteel;
-                GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().currentArmoryUnits--; //deduct 1 from armory current  units used
+                GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().currentArmoryUnits -= reservedArmoryUnits; //deduct the armory unit reserved, if any, from armory current units used
                 GetComponent<UnitStatusScript>().isRetreating = true; //run to refund resource location to deposit it, dont deposit them immediatelly
             }
         }
@@ -128,7 +129,7 @@ public class WorkerScript : MonoBehaviour
 
                 }
                 GetComponent<NavMeshAgent>().speed = GetComponent<UnitStatusScript>().movementSpeed;
-                GetComponent<NavMeshAgent>().SetDestination(GetComponent<UnitStatusScript>().target.transform.position);    
+                if (GetComponent<UnitStatusScript>().target != null) { GetComponent<NavMeshAgent>().SetDestination(GetComponent<UnitStatusScript>().target.transform.position); }
                 
 
                 //check if target found reaches building... if has finaly reached, instantiate new units and destoy current one
@@ -193,9 +194,17 @@ public class WorkerScript : MonoBehaviour
     {
         GetComponent<UnitStatusScript>().cancelIntractionWithBuildings();
         GetComponent<NavMeshAgent>().enabled = true;
+        if (hasReservedResources) //a convertion order still in progress is replaced: refund what it reserved
+        {
+            GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().gold += reservedGold;
+            GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().steel += reservedSteel;
+            GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().currentArmoryUnits -= reservedArmoryUnits;
+        }
+        reservedArmoryUnits = 0;
         if(targetBuilding.GetComponent<BuildingStatusScript>().buildingType == "Armory") //if using an armory count this unit in current armory used units, so it can be deducted if this operation is stopped
         {
             GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().currentArmoryUnits++;
+            reservedArmoryUnits = 1;
         }
 
         float newGoldCost = 0, newSteelCost = 0;

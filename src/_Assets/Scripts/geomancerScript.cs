@@ -53,9 +53,9 @@ public class geomancerScript : MonoBehaviour
 
         //wave movement
         waveMovementAngle += Time.deltaTime;
-        if(waveMovementAngle > 360)
+        if(waveMovementAngle > 2*Mathf.PI)
         {
-            waveMovementAngle -= 360f;
+            waveMovementAngle -= 2*Mathf.PI;
         }
         body.localPosition = new Vector3(0, 3 + Mathf.Sin(waveMovementAngle)/2f, 0);
 

@@ -14,8 +14,8 @@ public class rotatingObjectScript : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		transform.Rotate(rotationSpeedX,rotationSpeedY,rotationSpeedZ);
-		if(transform.localRotation.x>360)	transform.localRotation = Quaternion.Euler(transform.localRotation.x-360,transform.localRotation.y,transform.localRotation.z);
-		if(transform.localRotation.y>360)	transform.localRotation = Quaternion.Euler(transform.localRotation.x,transform.localRotation.y-360,transform.localRotation.z);
-		if(transform.localRotation.y>360)	transform.localRotation = Quaternion.Euler(transform.localRotation.x,transform.localRotation.y,transform.localRotation.z-360);
+		if(transform.localRotation.eulerAngles.x>360)	transform.localRotation = Quaternion.Euler(transform.localRotation.eulerAngles.x-360,transform.localRotation.eulerAngles.y,transform.localRotation.eulerAngles.z);
+		if(transform.localRotation.eulerAngles.y>360)	transform.localRotation = Quaternion.Euler(transform.localRotation.eulerAngles.x,transform.localRotation.eulerAngles.y-360,transform.localRotation.eulerAngles.z);
+		if(transform.localRotation.eulerAngles.z>360)	transform.localRotation = Quaternion.Euler(transform.localRotation.eulerAngles.x,transform.localRotation.eulerAngles.y,transform.localRotation.eulerAngles.z-360);
 	}
 }

@@ -28,7 +28,7 @@ public class unitOverheadScript : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
-        originalRotation = Quaternion.Euler(0, transform.parent.rotation.y, 0);
+        originalRotation = Quaternion.Euler(0, transform.parent.rotation.eulerAngles.y, 0);
         playerControllerscript = GameObject.Find("PlayerController").GetComponent<PlayerController>();
 
         HPbar = transform.Find("HP Bar").GetComponent<Image>();

@@ -99,7 +99,7 @@ public class blacksmithScript : MonoBehaviour {
         bool otherBlackExists = false;
         Transform myBuildings = GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().buildings;
         for (int i = 0; i < myBuildings.childCount; i++) {
-            if (myBuildings.GetChild(i).GetComponent<BuildingStatusScript>().buildingType == "Blacksmith") {
+            if (myBuildings.GetChild(i) != transform && myBuildings.GetChild(i).GetComponent<BuildingStatusScript>().buildingType == "Blacksmith") {
                 if (myBuildings.GetChild(i).GetComponent<BuildingStatusScript>().status == "ready") {
                     otherBlackExists = true;
                     break;

@@ -30,7 +30,7 @@ public class ArcaneOrbScript : MonoBehaviour
         Transform buildings = GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().buildings;
         for(int i = 0; i < buildings.childCount; i++)
         {
-            if(buildings.GetChild(i).GetComponent<BuildingStatusScript>().buildingType == "Arcane Orb" && buildings.GetChild(i).GetComponent<BuildingStatusScript>().status == "ready")
+            if(buildings.GetChild(i) != transform && buildings.GetChild(i).GetComponent<BuildingStatusScript>().buildingType == "Arcane Orb" && buildings.GetChild(i).GetComponent<BuildingStatusScript>().status == "ready")
             {
                 aliveArcaneOrbsExist = true;
                 break;

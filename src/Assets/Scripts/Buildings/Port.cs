@@ -94,7 +94,7 @@ public class PortScript : MonoBehaviour
     IEnumerator StartingPortCoroutine()
     {
         yield return new WaitForSeconds(60);
-        workersBought = 3;
+        workersBought += 3;
     }
 
     private void Update()
@@ -284,9 +284,9 @@ public class PortScript : MonoBehaviour
             boat.Find("WaveMovement").transform.localPosition = new Vector3(0,Mathf.Sin(-waveMovementAngle)/3,Mathf.Cos(-waveMovementAngle));
             boat.Find("WaveMovement").transform.localRotation = Quaternion.Euler(Mathf.Sin(waveMovementAngle)*2,0,0);
             splashParticles.playbackSpeed = boatAnimationPotency/20;
-            if(waveMovementAngle > 360)
+            if(waveMovementAngle > 2*Mathf.PI)
             {
-                waveMovementAngle -= 360;
+                waveMovementAngle -= 2*Mathf.PI;
             }
         }
     }

@@ -144,6 +144,7 @@ public class specialistScript : MonoBehaviour
 	    					
 			    			targetPos = GetComponent<UnitStatusScript>().target.transform.position;
 			    			dist = Vector3.Distance(transform.position, targetPos);
+			    			allowedAbilities.Remove("Ambush");
 			    			if(dist < ambushRange && !allowedAbilities.Contains("Ambush"))
 							{
 								allowedAbilities.Add("Ambush");
@@ -309,7 +310,7 @@ public class specialistScript : MonoBehaviour
 		    			GetComponent<UnitStatusScript>().rotateToTarget(3f);
 		    		}
 		    		animationTimer -= Time.deltaTime;
-		    		if(animationTimer >1 && GetComponent<UnitStatusScript>().target==null)
+		    		if((animationTimer >1 || bomb1WasInstantiated == false) && GetComponent<UnitStatusScript>().target==null)
 		    		{
 		    			endAbility();
 		    		} else 

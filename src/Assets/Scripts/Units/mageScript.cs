@@ -281,12 +281,14 @@ public class mageScript : MonoBehaviour {
 			}//arcane blast
 
 			if (castingAbilityName=="Levitate") {
+				if (levitateTarget1!=null && levitateTarget2!=null) {
 				Vector3 levitationPoint = new Vector3((levitateTarget1.transform.position.x+levitateTarget2.transform.position.x)/2,
 				(levitateTarget1.transform.position.y+levitateTarget2.transform.position.y)/2,
 				(levitateTarget1.transform.position.z+levitateTarget2.transform.position.z)/2);
 
 				transform.rotation = Quaternion.LookRotation(Vector3.RotateTowards(transform.forward, levitationPoint-transform.position, Time.deltaTime * 3,0.0f));			
 				transform.rotation=Quaternion.Euler(0f,transform.rotation.eulerAngles.y,0f);
+				}
 
 				if(GetComponent<NavMeshAgent>().enabled==true) GetComponent<NavMeshAgent>().destination = transform.position;
 				if (this.GetComponent<UnitStatusScript>().target!=null) this.GetComponent<UnitStatusScript>().rotateToTarget(3f);
@@ -340,6 +342,7 @@ public class mageScript : MonoBehaviour {
     	globalCooldownWasDelayed = false;
         this.GetComponent<UnitStatusScript>().production = 0;
     	globalCooldownTimer = globalCooldown;
+    	if (potionOfIntellectUpgrade && castingAbilityName!="Orb of Protection" && castingAbilityName!="Teleportation") globalCooldownTimer = globalCooldown/3;//relik
     	this.GetComponent<UnitStatusScript>().castingAbility=false;
 
         if (castingAbilityName=="Lightning Strike") {			
@@ -375,6 +378,7 @@ public class mageScript : MonoBehaviour {
 			List<List<int>> paths = new List<List<int>>();
 			for(i=0; i<arcaneOrbs.Count; ++i) {
 				paths.Add(transform.parent.parent.GetComponent<PlayerFactionScript>().findPath(this.GetComponent<UnitStatusScript>().currentTile, arcaneOrbs[i].GetComponent<BuildingStatusScript>().currentTile,transform.position));
+				if (paths[i].Count==1 && paths[i][0]==-1) { paths.RemoveAt(i); arcaneOrbs.RemoveAt(i); i--; }//no path to that orb
 			}
 
 			float shortestPathLength = 999f;
@@ -394,7 +398,7 @@ public class mageScript : MonoBehaviour {
 				}
 			}
 
-			RefillManaOrder(arcaneOrbs[index]);
+			if (index!=-1) RefillManaOrder(arcaneOrbs[index]);
 
 		}
 	}//end of checkForRefillTarget

@@ -72,7 +72,7 @@ public class PlayerController : MonoBehaviour {
         //Pause
         if (Input.GetKeyDown("p"))
         {
-            if (Time.timeScale == 1)
+            if (Time.timeScale != 0)
             {
                 Time.timeScale = 0;
             }
@@ -95,7 +95,7 @@ public class PlayerController : MonoBehaviour {
             }
         }
 
-        if (lastSingleSelect < 0.6f) lastSingleSelect += Time.deltaTime;
+        if (lastSingleSelect < 0.6f) lastSingleSelect += Time.unscaledDeltaTime;
 
         DEBUGFPS += Time.deltaTime;
         if (DEBUGFPS > 0.5f)
@@ -745,6 +745,7 @@ public class PlayerController : MonoBehaviour {
         {
             scheme = CastleScheme;
             warnings.text = "NOT ENOUGH RESOURCES!";
+            return; //a building being placed stays as it is
         }
         
         if (menuState > 0)
@@ -799,6 +800,7 @@ public class PlayerController : MonoBehaviour {
                                             newPortPosition.transform.position = new Vector3(newPortPosition.transform.position.x, GameObject.Find("Tiles").transform.GetChild(tileHit - 1).GetComponent<TileScript>().height * 600 - 1, newPortPosition.transform.position.z);
 
                                             playerFaction.PlaceBuilding(building, newPortPosition.transform.position, newPortPosition.transform.rotation);
+                                            Destroy(newPortPosition);
 
                                             Destroy(currentSchematic);
                                             menuState = 0;
@@ -830,6 +832,7 @@ public class PlayerController : MonoBehaviour {
                                             newMinePosition.transform.position = hitColliders[i].GetComponent<BoxCollider>().ClosestPoint(spawnpoint) + (newMinePosition.transform.forward * 15.0f);
 
                                             playerFaction.PlaceBuilding(building, newMinePosition.transform.position, newMinePosition.transform.rotation);
+                                            Destroy(newMinePosition);
 
                                             Destroy(currentSchematic);
                                             menuState = 0;
@@ -878,7 +881,7 @@ public class PlayerController : MonoBehaviour {
             {
                 if (playerFaction.visionManager.tileVision[hitColliders[i].GetComponent<TileScript>().tileNum - 1] > 0)
                 {
-                    overviewCamTrans.position = new Vector3(overviewCamTrans.position.x, overviewCamTrans.position.y, overviewCamTrans.position.z - overviewCameraSpeed * Time.deltaTime);
+                    overviewCamTrans.position = new Vector3(overviewCamTrans.position.x, overviewCamTrans.position.y, overviewCamTrans.position.z - overviewCameraSpeed * Time.unscaledDeltaTime);
                     break;
                 }
             }
@@ -892,7 +895,7 @@ public class PlayerController : MonoBehaviour {
             {
                 if (playerFaction.visionManager.tileVision[hitColliders[i].GetComponent<TileScript>().tileNum - 1] > 0)
                 {
-                    overviewCamTrans.position = new Vector3(overviewCamTrans.position.x, overviewCamTrans.position.y, overviewCamTrans.position.z + overviewCameraSpeed * Time.deltaTime);
+                    overviewCamTrans.position = new Vector3(overviewCamTrans.position.x, overviewCamTrans.position.y, overviewCamTrans.position.z + overviewCameraSpeed * Time.unscaledDeltaTime);
                     break;
                 }
             }
@@ -905,7 +908,7 @@ public class PlayerController : MonoBehaviour {
             {
                 if (playerFaction.visionManager.tileVision[hitColliders[i].GetComponent<TileScript>().tileNum - 1] > 0)
                 {
-                    overviewCamTrans.position = new Vector3(overviewCamTrans.position.x + overviewCameraSpeed * Time.deltaTime, overviewCamTrans.position.y, overviewCamTrans.position.z);
+                    overviewCamTrans.position = new Vector3(overviewCamTrans.position.x + overviewCameraSpeed * Time.unscaledDeltaTime, overviewCamTrans.position.y, overviewCamTrans.position.z);
                     break;
                 }
             }
@@ -918,7 +921,7 @@ public class PlayerController : MonoBehaviour {
             {
                 if (playerFaction.visionManager.tileVision[hitColliders[i].GetComponent<TileScript>().tileNum - 1] > 0)
                 {
-                    overviewCamTrans.position = new Vector3(overviewCamTrans.position.x - overviewCameraSpeed * Time.deltaTime, overviewCamTrans.position.y, overviewCamTrans.position.z);
+                    overviewCamTrans.position = new Vector3(overviewCamTrans.position.x - overviewCameraSpeed * Time.unscaledDeltaTime, overviewCamTrans.position.y, overviewCamTrans.position.z);
                     break;
                 }
             }
