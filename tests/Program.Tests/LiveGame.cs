@@ -33,8 +33,7 @@ public class LiveGame
     // a point on the ground of the spawn tile, dx, dz from its centre (the Port and the sea lie west and north)
     public Vector3 OnSpawnTile(float dx, float dz)
     {
-        TileScript tile = player.GameManager.PlayerSpawnTile.GetComponent<TileScript>();
-        return tile.transform.position + new Vector3(dx, tile.height * 600, dz);
+        return OnTile(player.GameManager.PlayerSpawnTile.GetComponent<TileScript>().tileNum, dx, dz);
     }
 
     // a land tile, not the spawn tile, with no unit and no building on it

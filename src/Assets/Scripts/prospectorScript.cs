@@ -82,15 +82,15 @@ public class prospectorScript : MonoBehaviour
                         {
                             for (int layerTile = layerStart; layerTile < startIndex; layerTile++)
                             {
-                            currTile = visited[layerTile] - 1;
-                            for (i = 0; i < faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith.Count; i++)
-                            {
-                                if (!visited.Contains(faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith[i]) && faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith[i] <= faction.GameManager.Terrain.numberOfTiles && faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().wallExistsList[i] == false)
+                                currTile = visited[layerTile] - 1;
+                                for (i = 0; i < faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith.Count; i++)
                                 {
-                                    visited.Add(faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith[i]);
-                                    exit = false;
+                                    if (!visited.Contains(faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith[i]) && faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith[i] <= faction.GameManager.Terrain.numberOfTiles && faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().wallExistsList[i] == false)
+                                    {
+                                        visited.Add(faction.GameManager.Terrain.tiles[currTile].GetComponent<TileScript>().hasBorderWith[i]);
+                                        exit = false;
+                                    }
                                 }
-                            }
                             }
                         }
                     }

@@ -282,12 +282,12 @@ public class mageScript : MonoBehaviour {
 
 			if (castingAbilityName=="Levitate") {
 				if (levitateTarget1!=null && levitateTarget2!=null) {
-				Vector3 levitationPoint = new Vector3((levitateTarget1.transform.position.x+levitateTarget2.transform.position.x)/2,
-				(levitateTarget1.transform.position.y+levitateTarget2.transform.position.y)/2,
-				(levitateTarget1.transform.position.z+levitateTarget2.transform.position.z)/2);
+					Vector3 levitationPoint = new Vector3((levitateTarget1.transform.position.x+levitateTarget2.transform.position.x)/2,
+					(levitateTarget1.transform.position.y+levitateTarget2.transform.position.y)/2,
+					(levitateTarget1.transform.position.z+levitateTarget2.transform.position.z)/2);
 
-				transform.rotation = Quaternion.LookRotation(Vector3.RotateTowards(transform.forward, levitationPoint-transform.position, Time.deltaTime * 3,0.0f));			
-				transform.rotation=Quaternion.Euler(0f,transform.rotation.eulerAngles.y,0f);
+					transform.rotation = Quaternion.LookRotation(Vector3.RotateTowards(transform.forward, levitationPoint-transform.position, Time.deltaTime * 3,0.0f));			
+					transform.rotation=Quaternion.Euler(0f,transform.rotation.eulerAngles.y,0f);
 				}
 
 				if(GetComponent<NavMeshAgent>().enabled==true) GetComponent<NavMeshAgent>().destination = transform.position;
