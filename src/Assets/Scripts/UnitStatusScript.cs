@@ -170,10 +170,10 @@ public class UnitStatusScript : MonoBehaviour
             {
                 hitColliders = Physics.OverlapSphere(transform.position, 4f, LayerMask.GetMask("BorderBox"));
                 if (hitColliders.Length != 0 && hitColliders[0].gameObject == destinationBorderBox){
-                    GetComponent<NavMeshAgent>().SetDestination(new Vector3((float)terrain.tilecentersy[tilePath[1] - 1], terrain.tiles[tilePath[1] - 1].GetComponent<TileScript>().height * 600, (float)terrain.tilecentersx[tilePath[1] - 1]));
+                    GetComponent<NavMeshAgent>().SetDestination(new Vector3(terrain.tilecentersy[tilePath[1] - 1], terrain.tiles[tilePath[1] - 1].GetComponent<TileScript>().height * 600, terrain.tilecentersx[tilePath[1] - 1]));
                 }
                 else if(hitColliders.Length == 2 && hitColliders[1].gameObject == destinationBorderBox){
-                    GetComponent<NavMeshAgent>().SetDestination(new Vector3((float)terrain.tilecentersy[tilePath[1] - 1], terrain.tiles[tilePath[1] - 1].GetComponent<TileScript>().height * 600, (float)terrain.tilecentersx[tilePath[1] - 1]));
+                    GetComponent<NavMeshAgent>().SetDestination(new Vector3(terrain.tilecentersy[tilePath[1] - 1], terrain.tiles[tilePath[1] - 1].GetComponent<TileScript>().height * 600, terrain.tilecentersx[tilePath[1] - 1]));
                 }
                 else{
                     GetComponent<NavMeshAgent>().SetDestination(destinationBorderBoxCollisionPoint);

@@ -165,7 +165,7 @@ public class specialistScript : MonoBehaviour
     				GetComponent<UnitStatusScript>().castingAbility = true;
     				transform.LookAt(GetComponent<UnitStatusScript>().target.transform.position);
     				transform.rotation = Quaternion.Euler(0,transform.rotation.eulerAngles.y,0);
-    				castingAbilityObj = (GameObject)Instantiate(bombObj,transform.position + new Vector3(0, 1.5f, 0),transform.rotation);
+    				castingAbilityObj = Instantiate(bombObj,transform.position + new Vector3(0, 1.5f, 0),transform.rotation);
     				castingAbilityObj.GetComponent<AbilityScript>().caster = gameObject;
     				castingAbilityObj.GetComponent<AbilityScript>().targetArea = transform.position;
     				castingAbilityObj.GetComponent<AbilityScript>().damage = bombDamage;
@@ -181,7 +181,7 @@ public class specialistScript : MonoBehaviour
 			heartseeker2wasinstantiated = false;
 			GetComponent<UnitStatusScript>().castingAbility = true;
 			castingAbilityName = "Heartseeker";
-			castingAbilityObj = (GameObject)Instantiate(heartseeker1Obj,transform.position,transform.rotation);
+			castingAbilityObj = Instantiate(heartseeker1Obj,transform.position,transform.rotation);
 			castingAbilityObj.GetComponent<AbilityScript>().caster = gameObject;
 			castingAbilityObj.GetComponent<AbilityScript>().damage = heartseeker1Damage;
 			animationTimer = heartseekerDuration;	
@@ -274,7 +274,7 @@ public class specialistScript : MonoBehaviour
 				// Summon trap
 				if(currentTrap == null)
 				{
-				currentTrap = (GameObject)Instantiate(trapObj);
+				currentTrap = Instantiate(trapObj);
 				currentTrap.GetComponent<AbilityScript>().caster = gameObject;
 				trapTile = GetComponent<UnitStatusScript>().currentTile;
 				}
@@ -318,7 +318,7 @@ public class specialistScript : MonoBehaviour
 		    		{
 		    			bomb1WasInstantiated = true;
 		    			bombCooldownTimer = bombCooldown;
-		    			castingAbilityObj = (GameObject)Instantiate(bombObj,transform.position + new Vector3(0, 1.5f, 0),transform.rotation);
+		    			castingAbilityObj = Instantiate(bombObj,transform.position + new Vector3(0, 1.5f, 0),transform.rotation);
 		    			castingAbilityObj.GetComponent<AbilityScript>().caster = gameObject;
 		    			bombTargetArea = GetComponent<UnitStatusScript>().target.transform.position;
 		    			castingAbilityObj.GetComponent<AbilityScript>().targetArea = bombTargetArea;
@@ -327,7 +327,7 @@ public class specialistScript : MonoBehaviour
 		    		if(animationTimer <=0.7f && bomb2WasInstantiated == false)
 		    		{
 		    			bomb2WasInstantiated = true;
-		    			castingAbilityObj = (GameObject)Instantiate(bombObj,transform.position + new Vector3(0, 1.5f, 0),transform.rotation);
+		    			castingAbilityObj = Instantiate(bombObj,transform.position + new Vector3(0, 1.5f, 0),transform.rotation);
 		    			castingAbilityObj.GetComponent<AbilityScript>().caster = gameObject;
 		    			castingAbilityObj.GetComponent<AbilityScript>().targetArea = bombTargetArea;
 		    			castingAbilityObj.GetComponent<AbilityScript>().damage = bombDamage;
@@ -373,7 +373,7 @@ public class specialistScript : MonoBehaviour
 		    		if(animationTimer <= 0.7f && heartseeker2wasinstantiated == false)
 		    		{
 		    			heartseeker2wasinstantiated = true;
-		    			castingAbilityObj = (GameObject)Instantiate(heartseeker2Obj,transform.position,transform.rotation);
+		    			castingAbilityObj = Instantiate(heartseeker2Obj,transform.position,transform.rotation);
 		    			castingAbilityObj.GetComponent<AbilityScript>().caster = gameObject;
 		    			castingAbilityObj.GetComponent<AbilityScript>().damage = heartseeker2Damage;
 		    		}

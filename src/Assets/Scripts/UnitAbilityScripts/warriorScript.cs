@@ -95,7 +95,7 @@ public class warriorScript : MonoBehaviour
 			strikeCooldownTimer = strikeCooldown;
 			GetComponent<UnitStatusScript>().castingAbility = true;
 			castingAbilityName = "Strike";
-			castingAbilityObj = (GameObject)Instantiate(strikeObj,transform.position,transform.rotation);
+			castingAbilityObj = Instantiate(strikeObj,transform.position,transform.rotation);
 			castingAbilityObj.GetComponent<AbilityScript>().caster = gameObject;
 			if(GetComponent<UnitStatusScript>().type=="Warrior")
 			{
