@@ -69,7 +69,7 @@ public class AbilityScript : MonoBehaviour
             transform.position = caster.transform.position;
             transform.rotation = caster.transform.rotation;
             transform.LookAt(target.transform);
-            transform.position = caster.transform.position + new Vector3(0,1.5f,0);;
+            transform.position = caster.transform.position + new Vector3(0,1.5f,0);
             dist = Vector3.Distance(transform.position, targetArea);
             transform.rotation = Quaternion.Euler(transform.rotation.eulerAngles.x-5 - dist, transform.rotation.eulerAngles.y, 0);
         }

@@ -113,7 +113,7 @@ public class mageScript : MonoBehaviour {
 			//szuka najdalszego wroga
 			float tempDist = 0;
 			for( i=0; i<unitsToLevitate.Count; ++i) {
-				if (unitsToLevitate[i].faction!=this.GetComponent<UnitStatusScript>().faction && unitsToLevitate[i].faction!=this.GetComponent<UnitStatusScript>().faction && unitsToLevitate[i].isAttackable) {
+				if (unitsToLevitate[i].faction!=this.GetComponent<UnitStatusScript>().faction && unitsToLevitate[i].isAttackable) {
 					dist=Vector3.Distance(transform.position,unitsToLevitate[i].transform.position);
 					if (dist>tempDist) {
 						tempDist = dist;
@@ -125,7 +125,7 @@ public class mageScript : MonoBehaviour {
 			//szuka drugiego najdalszego wroga
 			tempDist = 0;
 			for( i=0; i<unitsToLevitate.Count; ++i) {
-				if (unitsToLevitate[i].faction!=this.GetComponent<UnitStatusScript>().faction && unitsToLevitate[i].faction!=this.GetComponent<UnitStatusScript>().faction && unitsToLevitate[i].isAttackable && unitsToLevitate[i]!=levitateTarget1) {
+				if (unitsToLevitate[i].faction!=this.GetComponent<UnitStatusScript>().faction && unitsToLevitate[i].isAttackable && unitsToLevitate[i]!=levitateTarget1) {
 					dist=Vector3.Distance(transform.position,unitsToLevitate[i].transform.position);
 					if (dist>tempDist) {
 						tempDist = dist;
