@@ -990,7 +990,7 @@ public class PlayerFactionScript : MonoBehaviour
                 while (buildings.GetChild(i).GetComponent<BuildingStatusScript>().workersOnBuilding.Count > 0) {
                     UnitStatusScript fleeing = buildings.GetChild(i).GetComponent<BuildingStatusScript>().workersOnBuilding[0].GetComponent<UnitStatusScript>();
 
-                    fleeing.cancelIntractionWithBuildings();
+                    fleeing.cancelInteractionWithBuildings();
                     fleeing.moveToTile(fleeing.currentTile);
                 }
             }

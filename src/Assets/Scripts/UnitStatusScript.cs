@@ -510,7 +510,7 @@ public class UnitStatusScript : MonoBehaviour
             GetComponent<UnitStatusScript>().target = targetBuilding;
         }
     }
-    public void cancelIntractionWithBuildings()
+    public void cancelInteractionWithBuildings()
     {
         GetComponent<NavMeshAgent>().enabled = true; //sometimes units are under a kinematic navmeshagent (buildings without navmesh obstacle component)
         if (target != null && target.tag == "Building")
@@ -525,7 +525,7 @@ public class UnitStatusScript : MonoBehaviour
     {
         int tileMinSize = 999; List<int> shortestPath = new List<int>();
         GetComponent<NavMeshAgent>().enabled = true; //sometimes units are under a kinematic navmeshagent (buildings without navmesh obstacle component)
-        if (type == "Worker") { cancelIntractionWithBuildings(); }
+        if (type == "Worker") { cancelInteractionWithBuildings(); }
 
         for (int i = 0; i < faction.transform.Find("Buildings").childCount; i++)
         {
@@ -667,11 +667,11 @@ public class UnitStatusScript : MonoBehaviour
             {
             	bool providedMageDefense = false;
             	if(faction.name == "PlayerFaction"){
-            		List<UnitStatusScript> listOfEnemies = GameObject.Find("GameManager").GetComponent<GameManagerScript>().unitsInTile[currentTile - 1];
-	                for (int i = 0; i < listOfEnemies.Count; i++)
+            		List<UnitStatusScript> unitsInTile = GameObject.Find("GameManager").GetComponent<GameManagerScript>().unitsInTile[currentTile - 1];
+	                for (int i = 0; i < unitsInTile.Count; i++)
 	                {
-	                    if (listOfEnemies[i].faction == faction && listOfEnemies[i].type == "Mage" 
-	                    	&& listOfEnemies[i].GetComponent<mageScript>().requestOrbOfProtection(gameObject))
+	                    if (unitsInTile[i].faction == faction && unitsInTile[i].type == "Mage" 
+	                    	&& unitsInTile[i].GetComponent<mageScript>().requestOrbOfProtection(gameObject))
 	                    {
 	                        providedMageDefense = true;
 	                        break;

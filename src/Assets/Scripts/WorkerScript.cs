@@ -167,7 +167,7 @@ public class WorkerScript : MonoBehaviour
 
     public void buildOrder(GameObject newBuilding)
     {
-        GetComponent<UnitStatusScript>().cancelIntractionWithBuildings();
+        GetComponent<UnitStatusScript>().cancelInteractionWithBuildings();
         GetComponent<NavMeshAgent>().enabled = true;
         GetComponent<UnitStatusScript>().moveOrder(newBuilding.GetComponent<BuildingStatusScript>().currentTile);
         GetComponent<UnitStatusScript>().action = "building";
@@ -180,7 +180,7 @@ public class WorkerScript : MonoBehaviour
 
     public void workOrder(GameObject targetWorkshop)
     {
-        GetComponent<UnitStatusScript>().cancelIntractionWithBuildings();
+        GetComponent<UnitStatusScript>().cancelInteractionWithBuildings();
         GetComponent<NavMeshAgent>().enabled = true;
         GetComponent<UnitStatusScript>().moveOrder(targetWorkshop.GetComponent<BuildingStatusScript>().currentTile);
         GetComponent<UnitStatusScript>().action = "work";
@@ -192,7 +192,7 @@ public class WorkerScript : MonoBehaviour
 
     public void convertIntoOrder(GameObject targetBuilding, string unitType) //prepare unit to be converted into another
     {
-        GetComponent<UnitStatusScript>().cancelIntractionWithBuildings();
+        GetComponent<UnitStatusScript>().cancelInteractionWithBuildings();
         GetComponent<NavMeshAgent>().enabled = true;
         if (hasReservedResources) //a convertion order still in progress is replaced: refund what it reserved
         {

@@ -107,7 +107,7 @@ public class workshopScript : MonoBehaviour
         {
             if(GetComponent<BuildingStatusScript>().workersOnBuilding.Count > enabledWorkerSlots)
             {
-                GetComponent<BuildingStatusScript>().workersOnBuilding[GetComponent<BuildingStatusScript>().workersOnBuilding.Count - 1].GetComponent<UnitStatusScript>().cancelIntractionWithBuildings();
+                GetComponent<BuildingStatusScript>().workersOnBuilding[GetComponent<BuildingStatusScript>().workersOnBuilding.Count - 1].GetComponent<UnitStatusScript>().cancelInteractionWithBuildings();
             }
         }
     }

@@ -49,7 +49,7 @@ public class blacksmithScript : MonoBehaviour {
                     GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().knightUpgradeActive2 = false;
                     for (i = 0; i < myUnits.childCount; i++) {
                         if (myUnits.GetChild(i).GetComponent<UnitStatusScript>().type == "Knight") {
-                            myUnits.GetChild(i).GetComponent<knightScript>().enableUpgradeinspiringBanner();
+                            myUnits.GetChild(i).GetComponent<knightScript>().enableUpgradeInspiringBanner();
                         }
                     }
                 }

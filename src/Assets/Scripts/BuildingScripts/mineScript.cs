@@ -43,7 +43,7 @@ public class mineScript : MonoBehaviour {
         }
         if (GetComponent<BuildingStatusScript>().status == "ready") {
             if (GetComponent<BuildingStatusScript>().workersOnBuilding.Count > enabledWorkerSlots) {
-                GetComponent<BuildingStatusScript>().workersOnBuilding[GetComponent<BuildingStatusScript>().workersOnBuilding.Count - 1].GetComponent<UnitStatusScript>().cancelIntractionWithBuildings();
+                GetComponent<BuildingStatusScript>().workersOnBuilding[GetComponent<BuildingStatusScript>().workersOnBuilding.Count - 1].GetComponent<UnitStatusScript>().cancelInteractionWithBuildings();
             }
         }
     }

@@ -49,7 +49,7 @@ public class knightScript : MonoBehaviour
     {
         if (GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().knightUpgradeActive1)
         {
-            enableUpgradeinspiringBanner();
+            enableUpgradeInspiringBanner();
         }
         else if (GetComponent<UnitStatusScript>().faction.GetComponent<PlayerFactionScript>().knightUpgradeActive2)
         {
@@ -229,7 +229,7 @@ public class knightScript : MonoBehaviour
         animationTimer -= 0.7f;
     }
 
-    public void enableUpgradeinspiringBanner()
+    public void enableUpgradeInspiringBanner()
     {
         inspiringBannerUpgrade = true;
         guardianUpgrade = false;
