@@ -181,7 +181,7 @@ public class knightScript : MonoBehaviour
         {            
             if (castingAbilityName == "Charge")
             {
-                transform.Translate(20 * Vector3.forward * Time.deltaTime * (1-Mathf.Pow((animationTimer/3)-1, 2)));
+                transform.Translate(20 * Vector3.forward * Time.deltaTime * (1-Mathf.Pow((animationTimer/chargeDuration)-1, 2)));
                 if(GetComponent<UnitStatusScript>().target != null) { GetComponent<UnitStatusScript>().rotateToTarget(1); }
                 if(GetComponent<NavMeshAgent>().enabled) { GetComponent<NavMeshAgent>().destination = transform.position; }
                 animationTimer -= Time.deltaTime;
