@@ -12,7 +12,7 @@ public class PlayerController : MonoBehaviour {
 
     public List<GameObject> selectedUnits = new List<GameObject>();
     public PlayerFactionScript playerFaction;
-    public new Camera playerCam;
+    public Camera playerCam;
 
     public RectTransform selectionBox;
     Vector2 selectBoxStart;
@@ -755,7 +755,7 @@ public class PlayerController : MonoBehaviour {
             RaycastHit hit;
             Physics.Raycast(playerCam.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity, LayerMask.GetMask("Terrain"));
 
-            currentSchematic = Instantiate(scheme, hit.point, Quaternion.Euler(0, 0, 0), transform) as GameObject;
+            currentSchematic = Instantiate(scheme, hit.point, Quaternion.Euler(0, 0, 0), transform);
             transform.Find("UI").GetComponent<UIscript>().showMaxBuildings();
         }
         

@@ -23,11 +23,11 @@ public class armoryScript : MonoBehaviour {
         }
 
         if (GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().rangersCampExists == true) {
-            transform.Find("Rangers Camp Addons").gameObject.SetActive(value: true);
+            transform.Find("Rangers Camp Addons").gameObject.SetActive(true);
         }
 
         if (GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().arcaneOrbExists == true) {
-            transform.Find("Arcane Orb Addons").gameObject.SetActive(value: true);
+            transform.Find("Arcane Orb Addons").gameObject.SetActive(true);
         }
     }
 

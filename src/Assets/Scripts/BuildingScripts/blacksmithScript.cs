@@ -111,7 +111,7 @@ public class blacksmithScript : MonoBehaviour {
             GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().blacksmithExists = false;
             for (int i = 0; i < myBuildings.childCount; i++) {
                 if (myBuildings.GetChild(i).GetComponent<BuildingStatusScript>().buildingType == "Armory") {
-                    myBuildings.GetChild(i).Find("Blacksmith Addons").gameObject.SetActive(value: false);
+                    myBuildings.GetChild(i).Find("Blacksmith Addons").gameObject.SetActive(false);
                 }
             }
         }
