@@ -686,8 +686,7 @@ public class PlayerController : MonoBehaviour {
 
     void highlightBuilding(string building)
     {
-        string action = "highlighting building: " + building;
-        warnings.text = action;
+        warnings.text = "highlighting building: " + building;
 
         GameObject scheme;
 
@@ -743,7 +742,6 @@ public class PlayerController : MonoBehaviour {
         }
         else
         {
-            scheme = CastleScheme;
             warnings.text = "NOT ENOUGH RESOURCES!";
             return; //a building being placed stays as it is
         }

@@ -50,13 +50,11 @@ public class rangersCampScript : MonoBehaviour
         {
             GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().rangersCampExists = false;
 
-            Transform buildings2 = GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().buildings;
-
-            for (int i = 0; i < buildings2.childCount; i++)
+            for (int i = 0; i < buildings.childCount; i++)
             {
-                if (buildings2.GetChild(i).GetComponent<BuildingStatusScript>().buildingType == "Armory")
+                if (buildings.GetChild(i).GetComponent<BuildingStatusScript>().buildingType == "Armory")
                 {
-                    buildings2.GetChild(i).Find("Rangers Camp Addons").gameObject.SetActive(false);
+                    buildings.GetChild(i).Find("Rangers Camp Addons").gameObject.SetActive(false);
                 }
             }
         }

@@ -23,7 +23,6 @@ public class workshopScript : MonoBehaviour
         if (GetComponent<BuildingStatusScript>().workContributionTimer > 1f)
         {
             GetComponent<BuildingStatusScript>().workContributionTimer -= 1f;
-            _ = GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().gold;
         }
     }
 
