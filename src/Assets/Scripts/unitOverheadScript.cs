@@ -44,18 +44,18 @@ public class unitOverheadScript : MonoBehaviour {
 
         actionIcon = transform.Find("actionIcon").gameObject;
 
-        GameObject a = transform.parent.parent.parent.parent.gameObject;
-        if (a.name == "PlayerFaction")
+        GameObject faction = transform.parent.parent.parent.parent.gameObject;
+        if (faction.name == "PlayerFaction")
         {
             HPbar.color = new Color(0.04f, 0.925f, 0.04f, 1);
             redbar.color = new Color(0.04f, 0.33f, 0.04f, 1);
         }
-        else if (a.name == "EnemyFaction")
+        else if (faction.name == "EnemyFaction")
         {
             HPbar.color = new Color(0.886f, 0.4f, 0.678f, 1);
             redbar.color = new Color(0.34117648f, 0.16078432f, 0.2627451f, 1);
         }
-        else if(a.name == "NeutralFaction")
+        else if(faction.name == "NeutralFaction")
         {
             HPbar.color = new Color(0.8f, 0.8f, 0.8f, 1);
             redbar.color = new Color(0.4f, 0.4f, 0.4f, 1);

@@ -96,18 +96,18 @@ public class blacksmithScript : MonoBehaviour {
             GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().maxArmoryUnits -= 3;
         }
 
-        bool otherBlackExists = false;
+        bool otherBlacksmithExists = false;
         Transform myBuildings = GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().buildings;
         for (int i = 0; i < myBuildings.childCount; i++) {
             if (myBuildings.GetChild(i) != transform && myBuildings.GetChild(i).GetComponent<BuildingStatusScript>().buildingType == "Blacksmith") {
                 if (myBuildings.GetChild(i).GetComponent<BuildingStatusScript>().status == "ready") {
-                    otherBlackExists = true;
+                    otherBlacksmithExists = true;
                     break;
                 }
             }
         }
 
-        if (otherBlackExists == false) {
+        if (otherBlacksmithExists == false) {
             GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().blacksmithExists = false;
             for (int i = 0; i < myBuildings.childCount; i++) {
                 if (myBuildings.GetChild(i).GetComponent<BuildingStatusScript>().buildingType == "Armory") {

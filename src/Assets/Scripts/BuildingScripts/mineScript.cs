@@ -56,12 +56,12 @@ public class mineScript : MonoBehaviour {
         for (i = 0; i < GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().units.childCount; i++) {
             if (builtCount >= 3) {break;}
             
-            UnitStatusScript tempScript = GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().units.GetChild(i).GetComponent<UnitStatusScript>();
+            UnitStatusScript unit = GetComponent<BuildingStatusScript>().faction.GetComponent<PlayerFactionScript>().units.GetChild(i).GetComponent<UnitStatusScript>();
             // If unit is a Worker...
-            if (tempScript.type == "Worker") {
+            if (unit.type == "Worker") {
                 // And unit is idling or constructing this mine...
-                if (tempScript.action == "idle" || (tempScript.action == "building" && tempScript.target == gameObject)) {
-                    distance = Vector3.Distance(tempScript.transform.position, transform.position);
+                if (unit.action == "idle" || (unit.action == "building" && unit.target == gameObject)) {
+                    distance = Vector3.Distance(unit.transform.position, transform.position);
                     // And unit is the closest to target position so far... Update closest distance and new found index j
                     if (distance < closestDistance) {
                         j = i;

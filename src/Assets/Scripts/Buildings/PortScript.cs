@@ -42,27 +42,27 @@ public class PortScript : MonoBehaviour
         splashParticles = boat.Find("SplashParticles").GetComponent<ParticleSystem>();
         boat.transform.position = boatSpawn.transform.position + new Vector3(0, -20, 0);
         proceduralScript terrain = GameObject.Find("Terrain").GetComponent<proceduralScript>();
-        bool noEnvironmentBeside = false;
+        bool travelPointOnLand = false;
         transform.Find("Dock").localRotation = Quaternion.Euler(0,0,0);
         for(i = 0; i < transform.Find("Dock").Find("travelPoints").childCount; i++)
         {
             Physics.Raycast(transform.Find("Dock").Find("travelPoints").GetChild(i).position + new Vector3(0,50,0), Vector3.down, out hit, 100f, LayerMask.GetMask("Terrain"));
             if(terrain.tilemap[(int)hit.point.z, (int)hit.point.x] <= terrain.numberOfTiles)
             {
-                noEnvironmentBeside = true;
+                travelPointOnLand = true;
                 break;
             }
         }
-        while(noEnvironmentBeside == true)
+        while(travelPointOnLand == true)
         {
             transform.Find("Dock").localRotation = Quaternion.Euler(0,Random.Range(-45f, 45f),0);
-            noEnvironmentBeside = false;
+            travelPointOnLand = false;
             for(i = 0; i < transform.Find("Dock").Find("travelPoints").childCount; i++)
             {
                 Physics.Raycast(transform.Find("Dock").Find("travelPoints").GetChild(i).position + new Vector3(0,50,0), Vector3.down, out hit, 100f, LayerMask.GetMask("Terrain"));
                 if(terrain.tilemap[(int)hit.point.z, (int)hit.point.x] <= terrain.numberOfTiles)
                 {
-                    noEnvironmentBeside = true;
+                    travelPointOnLand = true;
                     break;
                 }
             }

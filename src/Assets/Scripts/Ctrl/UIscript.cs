@@ -27,7 +27,7 @@ public class UIscript : MonoBehaviour {
 	private Button buttonMine;
 	private Button buttonCastle;
 
-	private string resoucesText;    
+	private string resourcesText;    
 	private float resourcesUpdateInterval;
 
 	public bool lastStandActive;
@@ -87,18 +87,18 @@ public class UIscript : MonoBehaviour {
 		if(resourcesUpdateInterval > 0.1f){
 			resourcesUpdateInterval = 0;
 			if(playerFaction.expeditionLevel==1){
-				resoucesText = "Expedition Lvl:" + playerFaction.expeditionLevel + " (" + (int) playerFaction.expeditionXP +"/250)  ";
+				resourcesText = "Expedition Lvl:" + playerFaction.expeditionLevel + " (" + (int) playerFaction.expeditionXP +"/250)  ";
 			}else{
-				resoucesText = "Expedition Lvl:" + playerFaction.expeditionLevel + " (" + (int) playerFaction.expeditionXP +"/500)  ";
+				resourcesText = "Expedition Lvl:" + playerFaction.expeditionLevel + " (" + (int) playerFaction.expeditionXP +"/500)  ";
 			}
-			resoucesText += "Armory Units:" + playerFaction.currentArmoryUnits+"/"+ playerFaction.maxArmoryUnits+"  ";
+			resourcesText += "Armory Units:" + playerFaction.currentArmoryUnits+"/"+ playerFaction.maxArmoryUnits+"  ";
 			if(playerFaction.goldPerSecond()>=0){
-				resoucesText += "Gold:" + ((int)playerFaction.gold) +"(+"+ playerFaction.goldPerSecond().ToString("0.0") +")  ";
+				resourcesText += "Gold:" + ((int)playerFaction.gold) +"(+"+ playerFaction.goldPerSecond().ToString("0.0") +")  ";
 			}else{
-				resoucesText += "Gold:" + ((int)playerFaction.gold) +"("+ playerFaction.goldPerSecond().ToString("0.0") +")  ";
+				resourcesText += "Gold:" + ((int)playerFaction.gold) +"("+ playerFaction.goldPerSecond().ToString("0.0") +")  ";
 			}
-			resoucesText += "Steel:" + ((int) playerFaction.steel) + "(+"+ playerFaction.steelPerSecond().ToString("0.0") +")" + "  "+ "Edra:" + ((int) playerFaction.mithril);
-			text.text = resoucesText;
+			resourcesText += "Steel:" + ((int) playerFaction.steel) + "(+"+ playerFaction.steelPerSecond().ToString("0.0") +")" + "  "+ "Edra:" + ((int) playerFaction.mithril);
+			text.text = resourcesText;
 		}
 	}
 
