@@ -112,7 +112,7 @@ public class wolfScript : MonoBehaviour
 		    		if(animationTimer < 0.3f && biteWasInstantiated == false)
 		    		{
 		    			biteWasInstantiated = true;
-		    			castingAbilityObj = (GameObject)Instantiate(biteObj,transform.position,transform.rotation);
+		    			castingAbilityObj = Instantiate(biteObj,transform.position,transform.rotation);
 		    			castingAbilityObj.GetComponent<AbilityScript>().caster = gameObject;
 		    			castingAbilityObj.GetComponent<AbilityScript>().damage = biteDamage;
 		    		}
