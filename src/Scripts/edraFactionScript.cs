@@ -668,7 +668,7 @@ public class edraFactionScript : MonoBehaviour
         GameObject[] allTiles = GameManager.Terrain.tiles;
 
         List<int> result = new List<int>();
-        List<int> existingPaths = new List<int>() { originTile };
+        List<int> visitedTiles = new List<int>() { originTile };
         List<List<int>> remainingPaths = new List<List<int>>();
 
         List<int> newLayer = new List<int>();
@@ -692,7 +692,7 @@ public class edraFactionScript : MonoBehaviour
                 for (j = 0; j < allTiles[lastTileOfPath - 1].GetComponent<TileScript>().hasBorderWith.Count; j++)
                 {
                     //cannot include paths that go through other faction fighters
-                    if (!allTiles[lastTileOfPath - 1].GetComponent<TileScript>().wallExistsList[j] && allTiles[lastTileOfPath - 1].GetComponent<TileScript>().hasBorderWith[j] <= GameManager.Terrain.numberOfTiles && !GameManager.factionHasUnitsAt(GameManager.NeutralFaction, allTiles[lastTileOfPath - 1].GetComponent<TileScript>().hasBorderWith[j]) && !existingPaths.Contains(allTiles[lastTileOfPath - 1].GetComponent<TileScript>().hasBorderWith[j]))
+                    if (!allTiles[lastTileOfPath - 1].GetComponent<TileScript>().wallExistsList[j] && allTiles[lastTileOfPath - 1].GetComponent<TileScript>().hasBorderWith[j] <= GameManager.Terrain.numberOfTiles && !GameManager.factionHasUnitsAt(GameManager.NeutralFaction, allTiles[lastTileOfPath - 1].GetComponent<TileScript>().hasBorderWith[j]) && !visitedTiles.Contains(allTiles[lastTileOfPath - 1].GetComponent<TileScript>().hasBorderWith[j]))
                     {
                         List<int> newList = remainingPaths[i].GetRange(0, remainingPaths[i].Count);
                         newList.Add(allTiles[lastTileOfPath - 1].GetComponent<TileScript>().hasBorderWith[j]);
@@ -709,12 +709,12 @@ public class edraFactionScript : MonoBehaviour
             remainingPaths.Clear();
             for (i = 0; i < calcPaths.Count; i++)
             {
-                existingPaths.Add(calcPaths[i][calcPaths[i].Count - 1]);
+                visitedTiles.Add(calcPaths[i][calcPaths[i].Count - 1]);
                 remainingPaths.Add(new List<int>(calcPaths[i].GetRange(0, calcPaths[i].Count)));
             }
-            for (k = 0; k < existingPaths.Count; k++)
+            for (k = 0; k < visitedTiles.Count; k++)
             {
-                if (GameManager.factionHasUnitsAt(GameManager.PlayerFaction, existingPaths[k]))
+                if (GameManager.factionHasUnitsAt(GameManager.PlayerFaction, visitedTiles[k]))
                 {
                     for (i = 0; i < remainingPaths.Count; i++)
                     {
@@ -994,28 +994,28 @@ public class edraFactionScript : MonoBehaviour
     {
         if (!lastStand)
         {
-            float edraMaxXP = 0f;
+            float edraXP = 0f;
             for (i = 0; i < units.childCount; i++)
             {
                 if (units.GetChild(i).GetComponent<UnitStatusScript>().isFighter)
                 {
-                    edraMaxXP += units.GetChild(i).GetComponent<UnitStatusScript>().experienceValue * (units.GetChild(i).GetComponent<UnitStatusScript>().HP / units.GetChild(i).GetComponent<UnitStatusScript>().max_HP);
+                    edraXP += units.GetChild(i).GetComponent<UnitStatusScript>().experienceValue * (units.GetChild(i).GetComponent<UnitStatusScript>().HP / units.GetChild(i).GetComponent<UnitStatusScript>().max_HP);
                 }
             }
-            GameObject playerClone = GameManager.PlayerFaction.transform.Find("Units").gameObject;
+            GameObject playerUnits = GameManager.PlayerFaction.transform.Find("Units").gameObject;
 
             float playerXP = 0f;
-            for (i = 0; i < playerClone.transform.childCount; i++)
+            for (i = 0; i < playerUnits.transform.childCount; i++)
             {
-                if (playerClone.transform.GetChild(i).GetComponent<UnitStatusScript>().isFighter)
+                if (playerUnits.transform.GetChild(i).GetComponent<UnitStatusScript>().isFighter)
                 {
-                    playerXP += playerClone.transform.GetChild(i).GetComponent<UnitStatusScript>().experienceValue * (playerClone.transform.GetChild(i).GetComponent<UnitStatusScript>().HP / playerClone.transform.GetChild(i).GetComponent<UnitStatusScript>().max_HP);
+                    playerXP += playerUnits.transform.GetChild(i).GetComponent<UnitStatusScript>().experienceValue * (playerUnits.transform.GetChild(i).GetComponent<UnitStatusScript>().HP / playerUnits.transform.GetChild(i).GetComponent<UnitStatusScript>().max_HP);
                 }
             }
 
-            float lastStandProgress = playerXP / (playerXP + edraMaxXP);
+            float lastStandProgress = playerXP / (playerXP + edraXP);
 
-            if (edraMaxXP < playerXP * 0.3)
+            if (edraXP < playerXP * 0.3)
             {
                 lastStand = true;
                 //immediately cancels the retreat of fighters that are currently retreating
@@ -1173,14 +1173,14 @@ public class edraFactionScript : MonoBehaviour
                     edraXP += units.GetChild(i).GetComponent<UnitStatusScript>().experienceValue * (units.GetChild(i).GetComponent<UnitStatusScript>().HP / units.GetChild(i).GetComponent<UnitStatusScript>().max_HP);
                 }
             }
-            GameObject playerClone = GameManager.PlayerFaction.transform.Find("Units").gameObject;
+            GameObject playerUnits = GameManager.PlayerFaction.transform.Find("Units").gameObject;
 
             float playerXP = 0f;
-            for (i = 0; i < playerClone.transform.childCount; i++)
+            for (i = 0; i < playerUnits.transform.childCount; i++)
             {
-                if (playerClone.transform.GetChild(i).GetComponent<UnitStatusScript>().isFighter)
+                if (playerUnits.transform.GetChild(i).GetComponent<UnitStatusScript>().isFighter)
                 {
-                    playerXP += playerClone.transform.GetChild(i).GetComponent<UnitStatusScript>().experienceValue * (playerClone.transform.GetChild(i).GetComponent<UnitStatusScript>().HP / playerClone.transform.GetChild(i).GetComponent<UnitStatusScript>().max_HP);
+                    playerXP += playerUnits.transform.GetChild(i).GetComponent<UnitStatusScript>().experienceValue * (playerUnits.transform.GetChild(i).GetComponent<UnitStatusScript>().HP / playerUnits.transform.GetChild(i).GetComponent<UnitStatusScript>().max_HP);
                 }
             }
 
@@ -1276,13 +1276,13 @@ public class edraFactionScript : MonoBehaviour
                     }
                     GameObject nextToBuildTileObject = GameObject.Find("Tiles").transform.GetChild(nextToBuildTile - 1).gameObject;
                     whichGeo = geomancers[0];
-                    float distist = 100000000f;
+                    float closestDist = 100000000f;
                     for (i = 0; i < geomancers.Count; i++)
                     {
                         dist = Vector3.Distance(geomancers[i].transform.position, nextToBuildTileObject.transform.position);
-                        if (dist < distist)
+                        if (dist < closestDist)
                         {
-                            distist = dist;
+                            closestDist = dist;
                             whichGeo = geomancers[i];
                         }
                     }

@@ -67,7 +67,7 @@ public class geomancerScript : MonoBehaviour
                 checkForHealingTimer += Time.deltaTime;
                 if (checkForHealingTimer >= 3)
                 {
-                    checkForHealingtarget();
+                    checkForHealingTarget();
                     checkForHealingTimer = 0f;
                 }
 
@@ -105,7 +105,7 @@ public class geomancerScript : MonoBehaviour
                     GetComponent<UnitStatusScript>().action = "idle";
 
                     //check for healing opportunity
-                    checkForHealingtarget();
+                    checkForHealingTarget();
 
                 }
                 else
@@ -151,7 +151,7 @@ public class geomancerScript : MonoBehaviour
                     GetComponent<UnitStatusScript>().action = "idle";
 
                     //check for healing opportunity
-                    checkForHealingtarget();
+                    checkForHealingTarget();
                 }
                 else
                 {
@@ -185,7 +185,7 @@ public class geomancerScript : MonoBehaviour
                 checkForHealingTimer += Time.deltaTime;
                 if (checkForHealingTimer >= 3)
                 {
-                    checkForHealingtarget();
+                    checkForHealingTarget();
                     checkForHealingTimer = 0f;
                 }
 
@@ -215,33 +215,33 @@ public class geomancerScript : MonoBehaviour
         }
     }
 
-    void checkForHealingtarget()
+    void checkForHealingTarget()
     {
         //check if there is any damaged allies needing healing within the current tile
-        List<UnitStatusScript> unitsInAdjacentTiles = GameObject.Find("GameManager").GetComponent<GameManagerScript>().unitsInTile[GetComponent<UnitStatusScript>().currentTile - 1];
+        List<UnitStatusScript> unitsInTile = GameObject.Find("GameManager").GetComponent<GameManagerScript>().unitsInTile[GetComponent<UnitStatusScript>().currentTile - 1];
 
         GameObject newHealTarget = null;
-        float mostDamagedroundHealth = 0;
+        float mostMissingHealth = 0;
 
-        for (i = 0; i < unitsInAdjacentTiles.Count; i++)
+        for (i = 0; i < unitsInTile.Count; i++)
         {
-            if (faction.gameObject == unitsInAdjacentTiles[i].faction && unitsInAdjacentTiles[i].HP < unitsInAdjacentTiles[i].max_HP && unitsInAdjacentTiles[i].status != "being summoned" && mostDamagedroundHealth < unitsInAdjacentTiles[i].max_HP - unitsInAdjacentTiles[i].HP)
+            if (faction.gameObject == unitsInTile[i].faction && unitsInTile[i].HP < unitsInTile[i].max_HP && unitsInTile[i].status != "being summoned" && mostMissingHealth < unitsInTile[i].max_HP - unitsInTile[i].HP)
             {
                 //make sure no other object is currently healing this unit
-                bool noOtherObjHealing = false;
-                for(j = 0; j < unitsInAdjacentTiles.Count; j++)
+                bool otherGeomancerHealing = false;
+                for(j = 0; j < unitsInTile.Count; j++)
                 {
-                    if(unitsInAdjacentTiles[j].type == "Geomancer" && unitsInAdjacentTiles[j].target == unitsInAdjacentTiles[i].gameObject)
+                    if(unitsInTile[j].type == "Geomancer" && unitsInTile[j].target == unitsInTile[i].gameObject)
                     {
-                        noOtherObjHealing = true;
+                        otherGeomancerHealing = true;
                         break;
 
                     }
                 }
-                if (!noOtherObjHealing)
+                if (!otherGeomancerHealing)
                 {
-                    newHealTarget = unitsInAdjacentTiles[i].gameObject;
-                    mostDamagedroundHealth = unitsInAdjacentTiles[i].max_HP - unitsInAdjacentTiles[i].HP;
+                    newHealTarget = unitsInTile[i].gameObject;
+                    mostMissingHealth = unitsInTile[i].max_HP - unitsInTile[i].HP;
                 }
                 
             }                            
