@@ -575,8 +575,6 @@ public class proceduralScript : MonoBehaviour
         int oldRincEndingPoint = 1;
         List<int> preThreshold = new List<int>();
         preThreshold.Add(1);
-        oldRincStartingPoint = 0;
-        oldRincEndingPoint = 1;
         while (found == 0 && oldRincStartingPoint < oldRincEndingPoint)
         {
             for (j = oldRincStartingPoint; j < oldRincEndingPoint; j++)
@@ -608,7 +606,7 @@ public class proceduralScript : MonoBehaviour
                 }
             }
             oldRincStartingPoint = oldRincEndingPoint;
-            oldRincEndingPoint = ((int)preThreshold.Count);
+            oldRincEndingPoint = preThreshold.Count;
             rinc++;
         }
         highestTileHeight = beachTileHeight + (originalRinc * 0.0075f);
@@ -665,7 +663,7 @@ public class proceduralScript : MonoBehaviour
                         }
                     }
                     oldRincStartingPoint = oldRincEndingPoint;
-                    oldRincEndingPoint = (int)preThreshold.Count;
+                    oldRincEndingPoint = preThreshold.Count;
                     rinc++;
                 }
                 tiles[i].GetComponent<TileScript>().height = beachTileHeight + ( (found * 1f) / (balance + found)) * (highestTileHeight - beachTileHeight);
@@ -730,7 +728,7 @@ public class proceduralScript : MonoBehaviour
         GameManager.GetComponent<GameManagerScript>().PeakTowerTile = tiles[0];
         if(DEBUG_SPHERES)
         {
-            GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[0], (tiles[0].GetComponent<TileScript>().height * 600) + 5, (float)tilecentersx[0]), Quaternion.Euler(0f, 0f, 0f));
+            GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[0], (tiles[0].GetComponent<TileScript>().height * 600) + 5, tilecentersx[0]), Quaternion.Euler(0f, 0f, 0f));
             DEBUG_TILE.transform.localScale = new Vector3(45, 45, 45);
             DEBUG_TILE.GetComponent<Renderer>().material.color = Color.cyan;
         }
@@ -774,7 +772,7 @@ public class proceduralScript : MonoBehaviour
         GameManager.GetComponent<GameManagerScript>().PlayerSpawnTile = tiles[farthestTile];
         if(DEBUG_SPHERES)
         {
-            GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[farthestTile], (tiles[farthestTile].GetComponent<TileScript>().height * 600) + 5, (float)tilecentersx[farthestTile]), Quaternion.Euler(0f, 0f, 0f));
+            GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[farthestTile], (tiles[farthestTile].GetComponent<TileScript>().height * 600) + 5, tilecentersx[farthestTile]), Quaternion.Euler(0f, 0f, 0f));
             DEBUG_TILE.transform.localScale = new Vector3(45, 45, 45);
             DEBUG_TILE.GetComponent<Renderer>().material.color = Color.blue;
         }
@@ -823,7 +821,7 @@ public class proceduralScript : MonoBehaviour
                     for (i = 0; i < tileListNew.Count; i++)
                     {
                         usedTileNumbers.Add(tileListNew[i][tileListNew[i].Count - 1]);
-                        tileList.Add(new List<int>(tileListNew[i].GetRange(0, tileListNew[i].Count))); ;
+                        tileList.Add(new List<int>(tileListNew[i].GetRange(0, tileListNew[i].Count)));
                     }
                     if (usedTileNumbers.Contains(dumbvariable+1))
                     {
@@ -857,7 +855,7 @@ public class proceduralScript : MonoBehaviour
         GameManager.GetComponent<GameManagerScript>().EnemySpawnTile = tiles[newTile];
         if(DEBUG_SPHERES)
         {
-            GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[newTile], (tiles[newTile].GetComponent<TileScript>().height * 600) + 5, (float)tilecentersx[newTile]), Quaternion.Euler(0f, 0f, 0f));
+            GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[newTile], (tiles[newTile].GetComponent<TileScript>().height * 600) + 5, tilecentersx[newTile]), Quaternion.Euler(0f, 0f, 0f));
             DEBUG_TILE.transform.localScale = new Vector3(45, 45, 45);
             DEBUG_TILE.GetComponent<Renderer>().material.color = Color.red;
         }
@@ -895,7 +893,7 @@ public class proceduralScript : MonoBehaviour
             for (i = 0; i < tileListNew.Count; i++)
             {
                 usedTileNumbers.Add(tileListNew[i][tileListNew[i].Count - 1]);
-                tileList.Add(new List<int>(tileListNew[i].GetRange(0, tileListNew[i].Count))); ;
+                tileList.Add(new List<int>(tileListNew[i].GetRange(0, tileListNew[i].Count)));
             }
             if (usedTileNumbers.Contains(enemySpawnTile + 1))
             {
@@ -940,7 +938,7 @@ public class proceduralScript : MonoBehaviour
 
             if (DEBUG_SPHERES)
             {
-                GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[newTile], (tiles[newTile].GetComponent<TileScript>().height * 600) + 5, (float)tilecentersx[newTile]), Quaternion.Euler(0f, 0f, 0f));
+                GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[newTile], (tiles[newTile].GetComponent<TileScript>().height * 600) + 5, tilecentersx[newTile]), Quaternion.Euler(0f, 0f, 0f));
                 DEBUG_TILE.transform.localScale = new Vector3(30, 30, 30);
                 DEBUG_TILE.GetComponent<Renderer>().material.color = Color.black;
             }
@@ -966,7 +964,7 @@ public class proceduralScript : MonoBehaviour
                 GameManager.GetComponent<GameManagerScript>().BearTiles.Add(tiles[newTile]);
                 if (DEBUG_SPHERES)
                 {
-                    GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[newTile], (tiles[newTile].GetComponent<TileScript>().height * 600) + 5, (float)tilecentersx[newTile]), Quaternion.Euler(0f, 0f, 0f));
+                    GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[newTile], (tiles[newTile].GetComponent<TileScript>().height * 600) + 5, tilecentersx[newTile]), Quaternion.Euler(0f, 0f, 0f));
                     DEBUG_TILE.transform.localScale = new Vector3(30, 30, 30);
                     DEBUG_TILE.GetComponent<Renderer>().material.color = Color.black;
                 }
@@ -994,7 +992,7 @@ public class proceduralScript : MonoBehaviour
 
             if (DEBUG_SPHERES)
             {
-                GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[newTile], (tiles[newTile].GetComponent<TileScript>().height * 600) + 5, (float)tilecentersx[newTile]), Quaternion.Euler(0f, 0f, 0f));
+                GameObject DEBUG_TILE = Instantiate(GameObject.CreatePrimitive(PrimitiveType.Sphere), new Vector3(tilecentersy[newTile], (tiles[newTile].GetComponent<TileScript>().height * 600) + 5, tilecentersx[newTile]), Quaternion.Euler(0f, 0f, 0f));
                 DEBUG_TILE.transform.localScale = new Vector3(30, 30, 30);
                 DEBUG_TILE.GetComponent<Renderer>().material.color = Color.grey;
             }
@@ -1087,7 +1085,7 @@ public class proceduralScript : MonoBehaviour
                                 {
                                     distThingy = 1f;
                                 }
-                                threshold = Mathf.PerlinNoise((float)(i) / xSize * PERLIN_RANGE * 1f + seed, (float)(j) / ySize * PERLIN_RANGE * 1f + seed);
+                                threshold = Mathf.PerlinNoise((float)(i) / xSize * PERLIN_RANGE + seed, (float)(j) / ySize * PERLIN_RANGE + seed);
                                 threshold = (threshold * 150f / distThingy / distThingy / distThingy) - 0.006f;
                                 if (threshold > 0f)
                                 {
@@ -1552,7 +1550,7 @@ public class proceduralScript : MonoBehaviour
                 tileHeight2 = -tileHeight2;
             }
             float myit;
-            myit = (float)System.Math.Atan2((float)(tilecentersy[walllist1[i] - 1] - tilecentersy[walllist2[i] - 1]), (float)(tilecentersx[walllist1[i] - 1] - tilecentersx[walllist2[i] - 1])) * Mathf.Rad2Deg;
+            myit = (float)System.Math.Atan2(tilecentersy[walllist1[i] - 1] - tilecentersy[walllist2[i] - 1], tilecentersx[walllist1[i] - 1] - tilecentersx[walllist2[i] - 1]) * Mathf.Rad2Deg;
             GameObject newObject = Instantiate(borderColliderBox, new Vector3(wallcentery[i], (tileHeight2 * 500) + (tileHeight1 * 600), wallcenterx[i]), Quaternion.Euler(0f, myit, 0f), VisualsObejct.transform);
             newObject.GetComponent<BoxCollider>().size = new Vector3(walllistSize[i] / 3f, 10f, 2);
             if (wallExists[i])
@@ -1591,7 +1589,7 @@ public class proceduralScript : MonoBehaviour
                             if (newObject.GetComponent<BoxCollider>().size.x < 25f)
                             {
                                 rockWallsToBeRemoved[j].name = rockWallsToBeRemoved[j].name + " CHANGED BY " + newObject.name;
-                                rockWallsToBeRemoved[j].transform.LookAt(new Vector3((float)wallcentery[i], rockWallsToBeRemoved[j].transform.position.y, (float)wallcenterx[i]));
+                                rockWallsToBeRemoved[j].transform.LookAt(new Vector3(wallcentery[i], rockWallsToBeRemoved[j].transform.position.y, wallcenterx[i]));
                                 rockWallsToBeRemoved[j].transform.localScale = new Vector3(rockWallsToBeRemoved[j].transform.localScale.x, rockWallsToBeRemoved[j].transform.localScale.y, rockWallsToBeRemoved[j].transform.localScale.z * 0.6f);
                             }
                         }
@@ -1624,7 +1622,7 @@ public class proceduralScript : MonoBehaviour
                     tileHeight2 = -tileHeight2;
                 }
                 float myit;
-                myit = (float)System.Math.Atan2((float)(tilecentersy[walllist1[i] - 1] - tilecentersy[walllist2[i] - 1]), (float)(tilecentersx[walllist1[i] - 1] - tilecentersx[walllist2[i] - 1])) * Mathf.Rad2Deg;
+                myit = (float)System.Math.Atan2(tilecentersy[walllist1[i] - 1] - tilecentersy[walllist2[i] - 1], tilecentersx[walllist1[i] - 1] - tilecentersx[walllist2[i] - 1]) * Mathf.Rad2Deg;
                 GameObject newObject = Instantiate(borderParticles, new Vector3(wallcentery[i], (tileHeight2 * 500) + (tileHeight1 * 600), wallcenterx[i]), Quaternion.Euler(0f, myit, 0f), GameObject.Find("TileHighlighters").transform);
                 newObject.transform.localScale = new Vector3(walllistSize[i] / 200f, 1, walllistSize[i] / 200f);
                 newObject.GetComponent<ParticleSystem>().emissionRate = walllistSize[i] / 25f;

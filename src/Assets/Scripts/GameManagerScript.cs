@@ -27,7 +27,7 @@ public class GameManagerScript : MonoBehaviour
 	// Start is called before the first frame update
 	void Start()
 	{
-		Terrain.GetComponent<proceduralScript>().GenerateTerrain();
+		Terrain.GenerateTerrain();
 		GenerateNavMesh();
 		unitsInTile = new List<List<UnitStatusScript>>();
 		buildingsInTile = new List<List<BuildingStatusScript>>();
@@ -83,7 +83,7 @@ public class GameManagerScript : MonoBehaviour
 	}
 	void GenerateNavMesh()
 	{
-		WaterNavMeshLimiterCube.transform.position = new Vector3(512, Terrain.GetComponent<proceduralScript>().waterLevel.transform.position.y - 0.5f, 512);
+		WaterNavMeshLimiterCube.transform.position = new Vector3(512, Terrain.waterLevel.transform.position.y - 0.5f, 512);
 		GetComponent<UnityEngine.AI.NavMeshSurface>().BuildNavMesh();
 		WaterNavMeshLimiterCube.SetActive(false);
 	}
