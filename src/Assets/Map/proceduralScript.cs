@@ -573,23 +573,23 @@ public class proceduralScript : MonoBehaviour
         int originalRinc = 0;
         int oldRincStartingPoint = 0;
         int oldRincEndingPoint = 1;
-        List<int> preThreshold = new List<int>();
-        preThreshold.Add(1);
+        List<int> reachedTiles = new List<int>();
+        reachedTiles.Add(1);
         while (found == 0 && oldRincStartingPoint < oldRincEndingPoint)
         {
             for (j = oldRincStartingPoint; j < oldRincEndingPoint; j++)
             {
-                for (int u = 0; u < tiles[preThreshold[j] - 1].GetComponent<TileScript>().hasBorderWith.Count; u++)
+                for (int u = 0; u < tiles[reachedTiles[j] - 1].GetComponent<TileScript>().hasBorderWith.Count; u++)
                 {
-                    if (tiles[preThreshold[j] - 1].GetComponent<TileScript>().wallExistsList[u] == false)
+                    if (tiles[reachedTiles[j] - 1].GetComponent<TileScript>().wallExistsList[u] == false)
                     {
-                        if (tiles[preThreshold[j] - 1].GetComponent<TileScript>().type != "Water")
+                        if (tiles[reachedTiles[j] - 1].GetComponent<TileScript>().type != "Water")
                         {
-                            if (!preThreshold.Contains(tiles[preThreshold[j] - 1].GetComponent<TileScript>().hasBorderWith[u]))
+                            if (!reachedTiles.Contains(tiles[reachedTiles[j] - 1].GetComponent<TileScript>().hasBorderWith[u]))
                             {
-                                preThreshold.Add(tiles[preThreshold[j] - 1].GetComponent<TileScript>().hasBorderWith[u]);
+                                reachedTiles.Add(tiles[reachedTiles[j] - 1].GetComponent<TileScript>().hasBorderWith[u]);
                             }
-                            else if (beachTileList.Contains(tiles[preThreshold[j] - 1].GetComponent<TileScript>().hasBorderWith[u]))
+                            else if (beachTileList.Contains(tiles[reachedTiles[j] - 1].GetComponent<TileScript>().hasBorderWith[u]))
                             {
                                 if (found == 0)
                                 {
@@ -606,7 +606,7 @@ public class proceduralScript : MonoBehaviour
                 }
             }
             oldRincStartingPoint = oldRincEndingPoint;
-            oldRincEndingPoint = preThreshold.Count;
+            oldRincEndingPoint = reachedTiles.Count;
             rinc++;
         }
         highestTileHeight = beachTileHeight + (originalRinc * 0.0075f);
@@ -622,32 +622,32 @@ public class proceduralScript : MonoBehaviour
                 balance = 0;
                 found = 0;
                 rinc = 1;
-                preThreshold = new List<int>();
-                preThreshold.Add(i + 1);
+                reachedTiles = new List<int>();
+                reachedTiles.Add(i + 1);
                 oldRincStartingPoint = 0;
                 oldRincEndingPoint = 1;
                 while ((found == 0 || balance == 0) && oldRincStartingPoint < oldRincEndingPoint)
                 {
                     for (j = oldRincStartingPoint; j < oldRincEndingPoint; j++)
                     {
-                        for (int u = 0; u < tiles[preThreshold[j] - 1].GetComponent<TileScript>().hasBorderWith.Count; u++)
+                        for (int u = 0; u < tiles[reachedTiles[j] - 1].GetComponent<TileScript>().hasBorderWith.Count; u++)
                         {
-                            if (tiles[preThreshold[j] - 1].GetComponent<TileScript>().wallExistsList[u] == false)
+                            if (tiles[reachedTiles[j] - 1].GetComponent<TileScript>().wallExistsList[u] == false)
                             {
-                                if (tiles[preThreshold[j] - 1].GetComponent<TileScript>().type != "Water")
+                                if (tiles[reachedTiles[j] - 1].GetComponent<TileScript>().type != "Water")
                                 {
-                                    if (!preThreshold.Contains(tiles[preThreshold[j] - 1].GetComponent<TileScript>().hasBorderWith[u]))
+                                    if (!reachedTiles.Contains(tiles[reachedTiles[j] - 1].GetComponent<TileScript>().hasBorderWith[u]))
                                     {
-                                        preThreshold.Add(tiles[preThreshold[j] - 1].GetComponent<TileScript>().hasBorderWith[u]);
+                                        reachedTiles.Add(tiles[reachedTiles[j] - 1].GetComponent<TileScript>().hasBorderWith[u]);
                                     }
-                                    if (tiles[preThreshold[j] - 1].GetComponent<TileScript>().hasBorderWith[u] == 1)
+                                    if (tiles[reachedTiles[j] - 1].GetComponent<TileScript>().hasBorderWith[u] == 1)
                                     {
                                         if (balance == 0)
                                         {
                                             balance = rinc;
                                         }
                                     }
-                                    else if (beachTileList.Contains(tiles[preThreshold[j] - 1].GetComponent<TileScript>().hasBorderWith[u]))
+                                    else if (beachTileList.Contains(tiles[reachedTiles[j] - 1].GetComponent<TileScript>().hasBorderWith[u]))
                                     {
                                         if (found == 0)
                                         {
@@ -663,7 +663,7 @@ public class proceduralScript : MonoBehaviour
                         }
                     }
                     oldRincStartingPoint = oldRincEndingPoint;
-                    oldRincEndingPoint = preThreshold.Count;
+                    oldRincEndingPoint = reachedTiles.Count;
                     rinc++;
                 }
                 tiles[i].GetComponent<TileScript>().height = beachTileHeight + ( (found * 1f) / (balance + found)) * (highestTileHeight - beachTileHeight);
@@ -778,16 +778,16 @@ public class proceduralScript : MonoBehaviour
         }
 
         int enemySpawnTile = -1;
-        int dumbvariable;
+        int beachTile;
 
         List<int> usedTileNumbers;
         List<List<int>> tileList;
         List<int> tileListSub;
         List<List<int>> tileListNew;
         int longestPath = 0;
-        for (dumbvariable = 0; dumbvariable < numberOfTiles; dumbvariable++)
+        for (beachTile = 0; beachTile < numberOfTiles; beachTile++)
         {
-            if (tiles[dumbvariable].GetComponent<TileScript>().type == "Beach")
+            if (tiles[beachTile].GetComponent<TileScript>().type == "Beach")
             {
                 mainPath = new List<int>();
                 usedTileNumbers = new List<int> { farthestTile+1 };
@@ -823,12 +823,12 @@ public class proceduralScript : MonoBehaviour
                         usedTileNumbers.Add(tileListNew[i][tileListNew[i].Count - 1]);
                         tileList.Add(new List<int>(tileListNew[i].GetRange(0, tileListNew[i].Count)));
                     }
-                    if (usedTileNumbers.Contains(dumbvariable+1))
+                    if (usedTileNumbers.Contains(beachTile+1))
                     {
                         bool tempFlag = false;
                         for (i = 0; i < tileList.Count; i++)
                         {
-                            if (tileList[i][tileList[i].Count - 1] == (dumbvariable + 1))
+                            if (tileList[i][tileList[i].Count - 1] == (beachTile + 1))
                             {
                                 mainPath = tileList[i];
                                 tempFlag = true;
@@ -844,7 +844,7 @@ public class proceduralScript : MonoBehaviour
                 if (mainPath.Count > longestPath)
                 {
                     longestPath = mainPath.Count;
-                    enemySpawnTile = dumbvariable;
+                    enemySpawnTile = beachTile;
                 }
             }
         }
@@ -1004,8 +1004,8 @@ public class proceduralScript : MonoBehaviour
         // algorithm to add mountains around the border of tiles and valleys in the center of tiles
         float PERLIN_RANGE = 100f;
         int MOUNTAIN_RANGE = 20;
-        float threshold, thresholddd;
-        thresholddd = 1f / Mathf.Sqrt((MOUNTAIN_RANGE * MOUNTAIN_RANGE) * 2);
+        float threshold, mountainThreshold;
+        mountainThreshold = 1f / Mathf.Sqrt((MOUNTAIN_RANGE * MOUNTAIN_RANGE) * 2);
         int wwidth, wheight;
         TerrainData terrainData = terrain.terrainData;
         float[,,] alphaMap = new float[terrainData.alphamapWidth, terrainData.alphamapHeight, terrainData.alphamapLayers];
@@ -1026,7 +1026,7 @@ public class proceduralScript : MonoBehaviour
             for (wheight = 30; wheight < ySize - 30; wheight++)
             {
                 int currLayer = -1;
-                int wuwall2 = -1;
+                int otherLayer = -1;
                 if (wallmap[wwidth, wheight] == true)
                 {
                     currLayer = 6;
@@ -1036,12 +1036,12 @@ public class proceduralScript : MonoBehaviour
                     if (tileStyleMap[wwidth, wheight-1] != tileStyleMap[wwidth, wheight+1])
                     {
                         currLayer = tileStyleMap[wwidth, wheight-1];
-                        wuwall2 = tileStyleMap[wwidth, wheight+1];
+                        otherLayer = tileStyleMap[wwidth, wheight+1];
                     }
                     else if (tileStyleMap[wwidth - 1, wheight] != tileStyleMap[wwidth + 1, wheight])
                     {
                         currLayer = tileStyleMap[wwidth - 1, wheight];
-                        wuwall2 = tileStyleMap[wwidth + 1, wheight];
+                        otherLayer = tileStyleMap[wwidth + 1, wheight];
                     }
                     else
                     {
@@ -1063,15 +1063,15 @@ public class proceduralScript : MonoBehaviour
                                     distThingy = 1f;
                                 }
                                 threshold = Mathf.PerlinNoise((float)(i) / xSize * PERLIN_RANGE + seed, (float)(j) / ySize * PERLIN_RANGE + seed)/ distThingy;
-                                if (threshold > thresholddd)
+                                if (threshold > mountainThreshold)
                                 {
-                                    alphaMap[i*2, j*2, currLayer] += (threshold - thresholddd) * 5;
+                                    alphaMap[i*2, j*2, currLayer] += (threshold - mountainThreshold) * 5;
                                 }
                             }
                         }
                     }
                 }
-                else if (currLayer == 0 || wuwall2 == 0)
+                else if (currLayer == 0 || otherLayer == 0)
                 {
                     // valley
                     for (int i = wwidth - 20; i <= wwidth + 20; i++)
@@ -1112,7 +1112,7 @@ public class proceduralScript : MonoBehaviour
                                 if (threshold > 0f)
                                 {
                                     alphaMap[i * 2, j * 2, currLayer] += threshold;
-                                    alphaMap[i * 2, j * 2, wuwall2] += threshold;
+                                    alphaMap[i * 2, j * 2, otherLayer] += threshold;
                                 }
                             }
                         }
@@ -1230,13 +1230,13 @@ public class proceduralScript : MonoBehaviour
         float rockThreshold = 0.03f;
         float stoneThreshold = 0.05f;
         float forestThreshold = 0.4f;
-        int randomTemp;
+        int spotI;
         int rockCount = 1;
         int treeCount = 1;
-        int tiniestI = 1;
+        int spotJ = 1;
         int highestI = 1;
         int highestJ = 1;
-        int randTree;
+        int randomAngle;
         GameObject newEnvironmentObject;
         float tempFloat;
         float lowestHeight;
@@ -1344,20 +1344,20 @@ public class proceduralScript : MonoBehaviour
                 {
                     if (UnityEngine.Random.Range(0f, 1f) < enviornmentNoiseThreshold)
                     {
-                        randTree = UnityEngine.Random.Range(-180, 180);
+                        randomAngle = UnityEngine.Random.Range(-180, 180);
                         l = UnityEngine.Random.Range(8, 12);
-                        randomTemp = Mathf.RoundToInt(i + Mathf.Cos(randTree * Mathf.Deg2Rad) * l);
-                        tiniestI = Mathf.RoundToInt(j + Mathf.Sin(randTree * Mathf.Deg2Rad) * l);
-                        if (Physics.OverlapSphere(new Vector3(tiniestI, pointmap[randomTemp, tiniestI] * 600, randomTemp), 4f, RockAndEnvironmentObjectLayer).Length == 0)
+                        spotI = Mathf.RoundToInt(i + Mathf.Cos(randomAngle * Mathf.Deg2Rad) * l);
+                        spotJ = Mathf.RoundToInt(j + Mathf.Sin(randomAngle * Mathf.Deg2Rad) * l);
+                        if (Physics.OverlapSphere(new Vector3(spotJ, pointmap[spotI, spotJ] * 600, spotI), 4f, RockAndEnvironmentObjectLayer).Length == 0)
                         {
-                            newEnvironmentObject = Instantiate(stones[UnityEngine.Random.Range(0, stones.Count)], new Vector3(tiniestI, pointmap[randomTemp, tiniestI] * 600, randomTemp), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
+                            newEnvironmentObject = Instantiate(stones[UnityEngine.Random.Range(0, stones.Count)], new Vector3(spotJ, pointmap[spotI, spotJ] * 600, spotI), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
                             tempFloat = UnityEngine.Random.Range(1f, 1.2f);
                             newEnvironmentObject.transform.localScale = new Vector3(tempFloat, tempFloat, tempFloat);
                             newEnvironmentObject.name = "stone" + rockCount;
-                            if (tilemap[randomTemp, tiniestI] <= numberOfTiles)
+                            if (tilemap[spotI, spotJ] <= numberOfTiles)
                             {
-                                environmentObjects[tilemap[randomTemp, tiniestI]-1].Add(newEnvironmentObject);
-                                newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[randomTemp, tiniestI];
+                                environmentObjects[tilemap[spotI, spotJ]-1].Add(newEnvironmentObject);
+                                newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[spotI, spotJ];
                             }
                             else
                             {
@@ -1380,11 +1380,11 @@ public class proceduralScript : MonoBehaviour
                     {
                         if (enviornmentNoiseThreshold < forestThreshold)
                         {
-                            randTree = UnityEngine.Random.Range(-180, 180);
+                            randomAngle = UnityEngine.Random.Range(-180, 180);
                             l = UnityEngine.Random.Range(1, 5);
-                            randomTemp = Mathf.RoundToInt(i + Mathf.Cos(randTree * Mathf.Deg2Rad) * l);
-                            tiniestI = Mathf.RoundToInt(j + Mathf.Sin(randTree * Mathf.Deg2Rad) * l);
-                            if (alphaMap[randomTemp * 2, tiniestI * 2, 0] == 0f)
+                            spotI = Mathf.RoundToInt(i + Mathf.Cos(randomAngle * Mathf.Deg2Rad) * l);
+                            spotJ = Mathf.RoundToInt(j + Mathf.Sin(randomAngle * Mathf.Deg2Rad) * l);
+                            if (alphaMap[spotI * 2, spotJ * 2, 0] == 0f)
                             {
                                 if (UnityEngine.Random.Range(0f, 1f) < 0.8f)
                                 {
@@ -1399,16 +1399,16 @@ public class proceduralScript : MonoBehaviour
                                     highestI = 2;
                                 }
 
-                                if (Physics.OverlapSphere(new Vector3(tiniestI, pointmap[randomTemp, tiniestI] * 600, randomTemp), 10f / (enviornmentNoiseThreshold * 4), RockAndEnvironmentObjectLayer).Length == 0)
+                                if (Physics.OverlapSphere(new Vector3(spotJ, pointmap[spotI, spotJ] * 600, spotI), 10f / (enviornmentNoiseThreshold * 4), RockAndEnvironmentObjectLayer).Length == 0)
                                 {
                                     tempFloat = UnityEngine.Random.Range(0.1f, 0.2f);
-                                    newEnvironmentObject = Instantiate(trees[highestI], new Vector3(tiniestI, pointmap[randomTemp, tiniestI] * 600, randomTemp), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
+                                    newEnvironmentObject = Instantiate(trees[highestI], new Vector3(spotJ, pointmap[spotI, spotJ] * 600, spotI), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
                                     newEnvironmentObject.transform.localScale = new Vector3(tempFloat, tempFloat * 1.5f, tempFloat);
                                     newEnvironmentObject.name = "tree" + treeCount;
-                                    if (tilemap[randomTemp, tiniestI] <= numberOfTiles)
+                                    if (tilemap[spotI, spotJ] <= numberOfTiles)
                                     {
-                                        environmentObjects[tilemap[randomTemp, tiniestI] - 1].Add(newEnvironmentObject);
-                                        newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[randomTemp, tiniestI];
+                                        environmentObjects[tilemap[spotI, spotJ] - 1].Add(newEnvironmentObject);
+                                        newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[spotI, spotJ];
                                     }
                                     else
                                     {
@@ -1423,11 +1423,11 @@ public class proceduralScript : MonoBehaviour
                     {
                         if (enviornmentNoiseThreshold < forestThreshold)
                         {
-                            randTree = UnityEngine.Random.Range(-180, 180);
+                            randomAngle = UnityEngine.Random.Range(-180, 180);
                             l = UnityEngine.Random.Range(1, 5);
-                            randomTemp = Mathf.RoundToInt(i + Mathf.Cos(randTree * Mathf.Deg2Rad) * l);
-                            tiniestI = Mathf.RoundToInt(j + Mathf.Sin(randTree * Mathf.Deg2Rad) * l);
-                            if (alphaMap[randomTemp * 2, tiniestI * 2, 0] == 0f)
+                            spotI = Mathf.RoundToInt(i + Mathf.Cos(randomAngle * Mathf.Deg2Rad) * l);
+                            spotJ = Mathf.RoundToInt(j + Mathf.Sin(randomAngle * Mathf.Deg2Rad) * l);
+                            if (alphaMap[spotI * 2, spotJ * 2, 0] == 0f)
                             {
                                 if (UnityEngine.Random.Range(0f, 1f) < 0.7f)
                                 {
@@ -1437,16 +1437,16 @@ public class proceduralScript : MonoBehaviour
                                 {
                                     highestI = 3;
                                 }
-                                if (Physics.OverlapSphere(new Vector3(tiniestI, pointmap[randomTemp, tiniestI] * 600, randomTemp), 10f / (enviornmentNoiseThreshold * 2), RockAndEnvironmentObjectLayer).Length == 0)
+                                if (Physics.OverlapSphere(new Vector3(spotJ, pointmap[spotI, spotJ] * 600, spotI), 10f / (enviornmentNoiseThreshold * 2), RockAndEnvironmentObjectLayer).Length == 0)
                                 {
                                     tempFloat = UnityEngine.Random.Range(0.1f, 0.2f);
-                                    newEnvironmentObject = Instantiate(trees[highestI], new Vector3(tiniestI, pointmap[randomTemp, tiniestI] * 600, randomTemp), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
+                                    newEnvironmentObject = Instantiate(trees[highestI], new Vector3(spotJ, pointmap[spotI, spotJ] * 600, spotI), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
                                     newEnvironmentObject.transform.localScale = new Vector3(tempFloat, tempFloat * 1.5f, tempFloat);
                                     newEnvironmentObject.name = "tree" + treeCount;
-                                    if (tilemap[randomTemp, tiniestI] <= numberOfTiles)
+                                    if (tilemap[spotI, spotJ] <= numberOfTiles)
                                     {
-                                        environmentObjects[tilemap[randomTemp, tiniestI] - 1].Add(newEnvironmentObject);
-                                        newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[randomTemp, tiniestI];
+                                        environmentObjects[tilemap[spotI, spotJ] - 1].Add(newEnvironmentObject);
+                                        newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[spotI, spotJ];
                                     }
                                     else
                                     {
@@ -1461,11 +1461,11 @@ public class proceduralScript : MonoBehaviour
                     {
                         if (enviornmentNoiseThreshold < forestThreshold)
                         {
-                            randTree = UnityEngine.Random.Range(-180, 180);
+                            randomAngle = UnityEngine.Random.Range(-180, 180);
                             l = UnityEngine.Random.Range(1, 5);
-                            randomTemp = Mathf.RoundToInt(i + Mathf.Cos(randTree * Mathf.Deg2Rad) * l);
-                            tiniestI = Mathf.RoundToInt(j + Mathf.Sin(randTree * Mathf.Deg2Rad) * l);
-                            if (alphaMap[randomTemp * 2, tiniestI * 2, 0] == 0f)
+                            spotI = Mathf.RoundToInt(i + Mathf.Cos(randomAngle * Mathf.Deg2Rad) * l);
+                            spotJ = Mathf.RoundToInt(j + Mathf.Sin(randomAngle * Mathf.Deg2Rad) * l);
+                            if (alphaMap[spotI * 2, spotJ * 2, 0] == 0f)
                             {
                                 if (UnityEngine.Random.Range(0f, 1f) < 0.8f)
                                 {
@@ -1482,16 +1482,16 @@ public class proceduralScript : MonoBehaviour
                                 {
                                     highestI = 3;
                                 }
-                                if (Physics.OverlapSphere(new Vector3(tiniestI, pointmap[randomTemp, tiniestI] * 600, randomTemp), 10f / (enviornmentNoiseThreshold), RockAndEnvironmentObjectLayer).Length == 0)
+                                if (Physics.OverlapSphere(new Vector3(spotJ, pointmap[spotI, spotJ] * 600, spotI), 10f / (enviornmentNoiseThreshold), RockAndEnvironmentObjectLayer).Length == 0)
                                 {
                                     tempFloat = UnityEngine.Random.Range(0.1f, 0.2f);
-                                    newEnvironmentObject = Instantiate(trees[highestI], new Vector3(tiniestI, pointmap[randomTemp, tiniestI] * 600, randomTemp), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
+                                    newEnvironmentObject = Instantiate(trees[highestI], new Vector3(spotJ, pointmap[spotI, spotJ] * 600, spotI), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
                                     newEnvironmentObject.transform.localScale = new Vector3(tempFloat, tempFloat * 1.5f, tempFloat);
                                     newEnvironmentObject.name = "tree" + treeCount;
-                                    if (tilemap[randomTemp, tiniestI] <= numberOfTiles)
+                                    if (tilemap[spotI, spotJ] <= numberOfTiles)
                                     {
-                                        environmentObjects[tilemap[randomTemp, tiniestI] - 1].Add(newEnvironmentObject);
-                                        newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[randomTemp, tiniestI];
+                                        environmentObjects[tilemap[spotI, spotJ] - 1].Add(newEnvironmentObject);
+                                        newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[spotI, spotJ];
                                     }
                                     else
                                     {
@@ -1507,18 +1507,18 @@ public class proceduralScript : MonoBehaviour
                         enviornmentNoiseThreshold = UnityEngine.Random.Range(0f, 1f);
                         if (enviornmentNoiseThreshold < stoneThreshold)
                         {
-                            randTree = UnityEngine.Random.Range(-180, 180);
+                            randomAngle = UnityEngine.Random.Range(-180, 180);
                             l = UnityEngine.Random.Range(1, 5);
-                            randomTemp = Mathf.RoundToInt(i + Mathf.Cos(randTree * Mathf.Deg2Rad) * l);
-                            tiniestI = Mathf.RoundToInt(j + Mathf.Sin(randTree * Mathf.Deg2Rad) * l);
-                            newEnvironmentObject = Instantiate(stones[UnityEngine.Random.Range(0, stones.Count)], new Vector3(tiniestI, (pointmap[randomTemp, tiniestI] * 600) + 0.5f, randomTemp), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
+                            spotI = Mathf.RoundToInt(i + Mathf.Cos(randomAngle * Mathf.Deg2Rad) * l);
+                            spotJ = Mathf.RoundToInt(j + Mathf.Sin(randomAngle * Mathf.Deg2Rad) * l);
+                            newEnvironmentObject = Instantiate(stones[UnityEngine.Random.Range(0, stones.Count)], new Vector3(spotJ, (pointmap[spotI, spotJ] * 600) + 0.5f, spotI), Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0), VisualsObejct.transform);
                             tempFloat = UnityEngine.Random.Range(0.5f, 1f);
                             newEnvironmentObject.transform.localScale = new Vector3(tempFloat, tempFloat * 1.5f, tempFloat);
                             newEnvironmentObject.name = "stone" + rockCount;
-                            if (tilemap[randomTemp, tiniestI] <= numberOfTiles)
+                            if (tilemap[spotI, spotJ] <= numberOfTiles)
                             {
-                                environmentObjects[tilemap[randomTemp, tiniestI] - 1].Add(newEnvironmentObject);
-                                newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[randomTemp, tiniestI];
+                                environmentObjects[tilemap[spotI, spotJ] - 1].Add(newEnvironmentObject);
+                                newEnvironmentObject.GetComponent<EnvironmentObjectScript>().tile = tilemap[spotI, spotJ];
                             }
                             else
                             {
@@ -1549,9 +1549,9 @@ public class proceduralScript : MonoBehaviour
                 tileHeight1 = tiles[walllist2[i] - 1].GetComponent<TileScript>().height;
                 tileHeight2 = -tileHeight2;
             }
-            float myit;
-            myit = (float)System.Math.Atan2(tilecentersy[walllist1[i] - 1] - tilecentersy[walllist2[i] - 1], tilecentersx[walllist1[i] - 1] - tilecentersx[walllist2[i] - 1]) * Mathf.Rad2Deg;
-            GameObject newObject = Instantiate(borderColliderBox, new Vector3(wallcentery[i], (tileHeight2 * 500) + (tileHeight1 * 600), wallcenterx[i]), Quaternion.Euler(0f, myit, 0f), VisualsObejct.transform);
+            float borderAngle;
+            borderAngle = (float)System.Math.Atan2(tilecentersy[walllist1[i] - 1] - tilecentersy[walllist2[i] - 1], tilecentersx[walllist1[i] - 1] - tilecentersx[walllist2[i] - 1]) * Mathf.Rad2Deg;
+            GameObject newObject = Instantiate(borderColliderBox, new Vector3(wallcentery[i], (tileHeight2 * 500) + (tileHeight1 * 600), wallcenterx[i]), Quaternion.Euler(0f, borderAngle, 0f), VisualsObejct.transform);
             newObject.GetComponent<BoxCollider>().size = new Vector3(walllistSize[i] / 3f, 10f, 2);
             if (wallExists[i])
             {
@@ -1621,15 +1621,15 @@ public class proceduralScript : MonoBehaviour
                     tileHeight1 = tiles[walllist2[i] - 1].GetComponent<TileScript>().height;
                     tileHeight2 = -tileHeight2;
                 }
-                float myit;
-                myit = (float)System.Math.Atan2(tilecentersy[walllist1[i] - 1] - tilecentersy[walllist2[i] - 1], tilecentersx[walllist1[i] - 1] - tilecentersx[walllist2[i] - 1]) * Mathf.Rad2Deg;
-                GameObject newObject = Instantiate(borderParticles, new Vector3(wallcentery[i], (tileHeight2 * 500) + (tileHeight1 * 600), wallcenterx[i]), Quaternion.Euler(0f, myit, 0f), GameObject.Find("TileHighlighters").transform);
+                float borderAngle;
+                borderAngle = (float)System.Math.Atan2(tilecentersy[walllist1[i] - 1] - tilecentersy[walllist2[i] - 1], tilecentersx[walllist1[i] - 1] - tilecentersx[walllist2[i] - 1]) * Mathf.Rad2Deg;
+                GameObject newObject = Instantiate(borderParticles, new Vector3(wallcentery[i], (tileHeight2 * 500) + (tileHeight1 * 600), wallcenterx[i]), Quaternion.Euler(0f, borderAngle, 0f), GameObject.Find("TileHighlighters").transform);
                 newObject.transform.localScale = new Vector3(walllistSize[i] / 200f, 1, walllistSize[i] / 200f);
                 newObject.GetComponent<ParticleSystem>().emissionRate = walllistSize[i] / 25f;
                 tiles[walllist1[i] - 1].GetComponent<TileScript>().borderSelectionParticles.Add(newObject);
                 tiles[walllist2[i] - 1].GetComponent<TileScript>().borderSelectionParticles.Add(newObject);
-                tiles[walllist1[i] - 1].GetComponent<TileScript>().borderSelectionParticlesRotation.Add(myit);
-                tiles[walllist2[i] - 1].GetComponent<TileScript>().borderSelectionParticlesRotation.Add(myit + 180f);
+                tiles[walllist1[i] - 1].GetComponent<TileScript>().borderSelectionParticlesRotation.Add(borderAngle);
+                tiles[walllist2[i] - 1].GetComponent<TileScript>().borderSelectionParticlesRotation.Add(borderAngle + 180f);
             }
         }
     }
